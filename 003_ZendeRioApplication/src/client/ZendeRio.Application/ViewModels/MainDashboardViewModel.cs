@@ -1,0 +1,760 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Text.RegularExpressions;
+using ZendeRio.Core.Models;
+using ZendeRio.Core.Enums;
+using ZendeRio.Core.Interfaces;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+namespace ZendeRio.Application.ViewModels
+{
+    public partial class MainDashboardViewModel : ObservableObject
+    {
+        // Bloqueia operações na janela principal enquanto algum modal está aberto
+        public bool IsMainContentEnabled => !IsPrintModalVisible && !IsSaveModalVisible && !IsAddPageModalVisible && !IsNewScanConfirmModalVisible && !IsShareModalVisible && !IsChangeProfileConfirmModalVisible && !IsNewImportConfirmModalVisible && !IsPrinterSelectModalVisible;
+
+        // Commands para o modal de Partilha
+        [RelayCommand] private void OpenShareModal() => IsShareModalVisible = true;
+        [RelayCommand] private void CloseShareModal() => IsShareModalVisible = false;
+        
+        [RelayCommand]
+        private async Task ShareAsTxt()
+        {
+            if (!HasText) return;
+            IsShareModalVisible = false;
+
+            try
+            {
+                var tempPath = Path.Combine(Path.GetTempPath(), "Documento_ZendeRio.txt");
+                var fullText = string.Join("\r\n\r\n", SessionPages.Select(p => p.PageText));
+                await File.WriteAllTextAsync(tempPath, fullText);
+                _shareService.ShareFile("Documento Leia Fácil", tempPath, WindowHandle);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ShareTxtOpening"), true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Share TXT] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ShareTxtError"), true);
+            }
+        }
+
+        [RelayCommand]
+        private async Task ShareAsPdf()
+        {
+            if (!HasContent) return;
+            IsShareModalVisible = false;
+
+            try
+            {
+                var tempPath = Path.Combine(Path.GetTempPath(), "Documento_ZendeRio.pdf");
+                StatusMessage = _translationService.GetString("Dashboard_Status_ShareGenPdf");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SharePdfPreparing"), true);
+                await _pdfService.CreateSearchablePdfAsync(SessionPages, tempPath, ActiveProfile?.OcrLanguage);
+                _shareService.ShareFile("Documento Leia Fácil", tempPath, WindowHandle);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SharePdfOpening"), true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Share PDF] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SharePdfError"), true);
+            }
+            finally
+            {
+                StatusMessage = "";
+            }
+        }
+
+        [RelayCommand]
+        private async Task ShareAsAudio()
+        {
+            if (!HasText) return;
+            IsShareModalVisible = false;
+
+            try
+            {
+                var tempPath = Path.Combine(Path.GetTempPath(), "Audio_ZendeRio.mp3");
+                StatusMessage = _translationService.GetString("Dashboard_Status_ShareGenAudio");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ShareAudioPreparing"), true);
+                var fullText = string.Join("\r\n\r\n", SessionPages.Select(p => p.PageText));
+                await _ttsService.SaveAudioToFileAsync(fullText, tempPath);
+                _shareService.ShareFile("Áudio Leia Fácil", tempPath, WindowHandle);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ShareAudioOpening"), true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Share Audio] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ShareAudioError"), true);
+            }
+            finally
+            {
+                StatusMessage = "";
+            }
+        }
+
+        // Guarda o ponto de leitura atual (se estiver a ler) e para a fala.
+        public void CaptureReadingResumePoint()
+        {
+            if (IsLineReadingActive || _isContinuousReadingActive)
+                _navResumeState = new AddPageResumeState(IsLineReadingActive, CurrentPageIndex, Math.Max(0, _lastSpokenWordStart));
+            else
+                _navResumeState = null;
+
+            try { _ttsService.Stop(); } catch { }
+
+            _isContinuousReadingActive = false;
+            Interlocked.Exchange(ref _isChunkChaining, 0);
+            _isPageTransitionPending = false;
+            ClearPlaylist();
+        }
+
+        [RelayCommand]
+        private async Task TogglePlayPause()
+        {
+            // Depois de falar uma unidade de navegação, retoma a leitura do ponto guardado.
+            if (_isUnitSpeechActive)
+            {
+                _isUnitSpeechActive = false;
+                _navResumeState = null;
+                await ResumeReadingFromSavedPointAsync();
+                return;
+            }
+
+            if (_ttsService.IsReadingLoaded)
+            {
+                _ttsService.TogglePause();
+                return;
+            }
+
+            await ResumeReadingFromSavedPointAsync();
+        }
+
+        [RelayCommand]
+        private void PauseForBrailleNavigation(int offsetInPage)
+        {
+            if (!HasText || SessionPages.Count == 0) return;
+
+            _navResumeState = new AddPageResumeState(IsLineReadingActive, CurrentPageIndex, Math.Max(0, offsetInPage));
+            _isUnitSpeechActive = false;
+
+            try { _ttsService.Stop(); } catch { }
+
+            _isContinuousReadingActive = false;
+            Interlocked.Exchange(ref _isChunkChaining, 0);
+            _isPageTransitionPending = false;
+            ClearPlaylist();
+        }
+
+        private async Task ResumeReadingFromSavedPointAsync()
+        {
+            if (!HasText || SessionPages.Count == 0) return;
+
+            var state = _navResumeState ?? new AddPageResumeState(IsLineReadingActive, CurrentPageIndex, Math.Max(0, _lastSpokenWordStart));
+            _navResumeState = null;
+            await ResumeReadingFromStateAsync(state);
+        }
+
+        // Modal "Adicionar página" (Braille invertida): permite escolher entre novo scan e
+        // importar um PDF/imagem — sem ir a outra janela e perder o lugar. Ao fechar (ou ao
+        // concluir), a leitura continua exatamente de onde foi suspensa.
+        [RelayCommand]
+        private void OpenAddPageModal()
+        {
+            if (IsLineReadingActive || _isContinuousReadingActive)
+                _addPageResumeState = new AddPageResumeState(IsLineReadingActive, CurrentPageIndex, Math.Max(0, _lastSpokenWordStart));
+            else
+                _addPageResumeState = null;
+
+            _ttsService.Stop();
+            _isContinuousReadingActive = false;
+            Interlocked.Exchange(ref _isChunkChaining, 0);
+            _isPageTransitionPending = false;
+            ClearPlaylist();
+            IsAddPageModalVisible = true;
+        }
+
+        [RelayCommand]
+        private async Task CloseAddPageModal()
+        {
+            IsAddPageModalVisible = false;
+            await ResumeFromAddPageStateAsync();
+        }
+
+        [RelayCommand]
+        private async Task AddPageScan()
+        {
+            IsAddPageModalVisible = false;
+            try
+            {
+                if (await EnsureScannerAvailableAsync())
+                    await PerformActualScan();
+            }
+            finally
+            {
+                await ResumeFromAddPageStateAsync();
+            }
+        }
+
+        [RelayCommand]
+        private async Task AddPageImport()
+        {
+            IsAddPageModalVisible = false;
+            try
+            {
+                await OpenImport();
+            }
+            finally
+            {
+                await ResumeFromAddPageStateAsync();
+            }
+        }
+
+        private async Task ResumeFromAddPageStateAsync()
+        {
+            var state = _addPageResumeState;
+            _addPageResumeState = null;
+            if (state is null) return;
+
+            await ResumeReadingFromStateAsync(state);
+        }
+
+        private async Task ResumeReadingFromStateAsync(AddPageResumeState state)
+        {
+            try
+            {
+                if (state.PageIndex < 0 || state.PageIndex >= SessionPages.Count) return;
+
+                CurrentPageIndex = state.PageIndex;
+                string pageText = SessionPages[state.PageIndex].PageText ?? string.Empty;
+                int offset = Math.Clamp(state.OffsetWithinPage, 0, pageText.Length);
+
+                try { _ttsService.Stop(); } catch { }
+
+                if (offset >= pageText.Length || string.IsNullOrWhiteSpace(pageText.Substring(offset)))
+                {
+                    // Fim da página: continua no início da seguinte, se tiver texto.
+                    if (state.PageIndex >= SessionPages.Count - 1) return;
+
+                    CurrentPageIndex = state.PageIndex + 1;
+                    offset = 0;
+                    pageText = SessionPages[CurrentPageIndex].PageText ?? string.Empty;
+                    if (string.IsNullOrWhiteSpace(pageText)) return;
+                }
+
+                if (state.WasLineReading)
+                {
+                    if (!IsLineReadingActive)
+                        ActiveReadingMode = ReadingMode.Line;
+
+                    if (CurrentPageIndex != state.PageIndex || WordSegments.Count == 0)
+                        PrepareWordSegments(pageText, CurrentPageIndex);
+
+                    _dispatcherService.RunOnUIThread(() =>
+                    {
+                        foreach (var segment in WordSegments)
+                            segment.IsActive = false;
+                        ActiveWordIndex = -1;
+                    });
+
+                    Interlocked.Exchange(ref _isChunkChaining, 0);
+                    _isPageTransitionPending = false;
+                    await StartLineReadingFromOffsetAsync(offset);
+                    return;
+                }
+
+                if (IsTextRepetitionEffective())
+                {
+                    ClearPlaylist();
+                    await StartSentencePlaylistAsync(offset);
+                    return;
+                }
+
+                if (string.IsNullOrWhiteSpace(pageText.Substring(offset))) return;
+
+                _continuousReadingPageIndex = CurrentPageIndex;
+                _isContinuousReadingActive = true;
+                _lastSpokenWordStart = offset;
+                _currentSynthesisOffset = offset;
+                await SpeakNextNormalChunkAsync();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[ResumeAddPage] Falha ao retomar leitura.", ex);
+            }
+        }
+
+        [RelayCommand] private void OpenPrintModal() => IsPrintModalVisible = true;
+        [RelayCommand] private void ClosePrintModal() => IsPrintModalVisible = false;
+
+        // Modal de Salvar
+        [RelayCommand] private void OpenSaveModal() => IsSaveModalVisible = true;
+        [RelayCommand] private void CloseSaveModal() 
+        {
+            IsSaveModalVisible = false;
+            _isExitPendingAfterSave = false; // Sair cancela o salvamento + fechamento do app prometido ao utilizador
+        }
+
+        // Salvar e fechar: grava o documento e só então fecha a aplicação.
+        [RelayCommand]
+        private void SaveBeforeExit()
+        {
+            _isExitPendingAfterSave = true;
+            IsSaveModalVisible = true;
+        }
+
+        private async Task FinishPendingExitAsync(bool saved)
+        {
+            if (!_isExitPendingAfterSave) return;
+            _isExitPendingAfterSave = false;
+            if (!saved) return; // salvamento cancelado: a aplicação não fecha
+
+            await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ExitAfterSave"), true);
+            await Task.Delay(2500);
+            _dispatcherService.ExitApp();
+        }
+
+        // Ações de Off-line de arquivo em PDF / TXT / Áudio MP3
+        [RelayCommand]
+        private async Task ExportAsTxt()
+        {
+            if (!HasText) return;
+            IsSaveModalVisible = false;
+            try
+            {
+                string? path = await _filePickerService.PickSaveFileAsync("Documento_Exportado", ".txt", "Documento de Texto", ActiveProfile?.DefaultSavePath);
+                if (!string.IsNullOrEmpty(path))
+                {
+                    await File.WriteAllTextAsync(path, RecognizedText);
+                    DocumentTitle = Path.GetFileNameWithoutExtension(path);
+                    await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SavedTxt"), true);
+                    await FinishPendingExitAsync(true);
+                }
+                else
+                {
+                    await FinishPendingExitAsync(false);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Export TXT] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SaveTxtError"), true);
+                await FinishPendingExitAsync(false);
+            }
+        }
+
+        [RelayCommand]
+        private async Task ExportAsPdf()
+        {
+            if (!HasContent) return;
+            IsSaveModalVisible = false;
+
+            try
+            {
+                string? path = await _filePickerService.PickSaveFileAsync("Documento_Exportado", ".pdf", "Documento PDF", ActiveProfile?.DefaultSavePath);
+                if (string.IsNullOrEmpty(path))
+                {
+                    await FinishPendingExitAsync(false);
+                    return;
+                }
+
+                // Ativa a barra de carregamento e o loader de progresso!
+                StatusMessage = _translationService.GetString("Dashboard_Status_GenPdf");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_GeneratingPdf"), true);
+
+                await _pdfService.CreateSearchablePdfAsync(SessionPages, path, ActiveProfile?.OcrLanguage);
+                DocumentTitle = Path.GetFileNameWithoutExtension(path);
+
+                StatusMessage = _translationService.GetString("Dashboard_Status_PdfSaved");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SavedPdf"), true);
+                await FinishPendingExitAsync(true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Export PDF] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SavePdfError"), true);
+                await FinishPendingExitAsync(false);
+            }
+            finally
+            {
+                StatusMessage = ""; // Limpa o loader
+            }
+        }
+
+        [RelayCommand]
+        private async Task ExportAsAudio()
+        {
+            if (!HasText) return;
+            IsSaveModalVisible = false;
+
+            try
+            {
+                string? path = await _filePickerService.PickSaveFileAsync("Audio_Exportado", ".mp3", "Áudio MP3", ActiveProfile?.DefaultSavePath);
+                if (string.IsNullOrEmpty(path))
+                {
+                    await FinishPendingExitAsync(false);
+                    return;
+                }
+
+                StatusMessage = _translationService.GetString("Dashboard_Status_GenAudio");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ConvertingAudio"), true);
+
+                // Salva o áudio em ficheiro
+                await _ttsService.SaveAudioToFileAsync(RecognizedText, path);
+
+                StatusMessage = _translationService.GetString("Dashboard_Status_AudioSaved");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SavedAudio"), true);
+                await FinishPendingExitAsync(true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Export Audio] Erro", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SaveAudioError"), true);
+                await FinishPendingExitAsync(false);
+            }
+            finally
+            {
+                StatusMessage = "";
+            }
+        }
+
+        [RelayCommand]
+        private async Task PrintInk()
+        {
+            if (!HasContent) return;
+            IsPrintModalVisible = false;
+
+            // Impressora preferida do perfil; sem ela abre-se o modal de seleção
+            string? preferredInk = ActiveProfile?.InkPrinterName;
+            if (string.IsNullOrWhiteSpace(preferredInk))
+            {
+                await OpenPrinterSelectAsync(forInk: true);
+                return;
+            }
+
+            await DoPrintInkToAsync(preferredInk);
+        }
+
+        [RelayCommand]
+        private async Task PrintBraille()
+        {
+            if (!HasText) return;
+            IsPrintModalVisible = false;
+
+            string? preferredBraille = ActiveProfile?.DefaultPrinterName;
+            if (string.IsNullOrWhiteSpace(preferredBraille))
+            {
+                await OpenPrinterSelectAsync(forInk: false);
+                return;
+            }
+
+            await DoPrintBrailleToAsync(preferredBraille);
+        }
+
+        // Modal de seleção de impressora
+        private async Task OpenPrinterSelectAsync(bool forInk)
+        {
+            try
+            {
+                List<string> available;
+                if (forInk)
+                {
+                    available = (await _printerService.GetInstalledPrintersAsync())?.ToList() ?? new List<string>();
+                }
+                else
+                {
+                    available = (await _printerService.GetBraillePrintersAsync()).Select(p => p.Name).Where(p => p.Contains("Everest", StringComparison.OrdinalIgnoreCase)).ToList();
+                }
+
+                AvailablePrinters.Clear();
+                foreach (var p in available) AvailablePrinters.Add(p);
+                
+                if (AvailablePrinters.Count == 0)
+                {
+                    await _ttsService.SpeakAsync(forInk ? "Nenhuma impressora instalada no sistema. Adicione uma nas definições do Windows." : "Não foi encontrada nenhuma impressora Braille Everest instalada no sistema.", true);
+                    return;
+                }
+
+                SelectedPrinter = AvailablePrinters.FirstOrDefault();
+                _pendingPrintIsInk = forInk;
+                PrinterSelectModalTitle = forInk ? "SELECIONAR IMPRESSORA A TINTA" : "SELECIONAR IMPRESSORA BRAILLE";
+                IsPrinterSelectModalVisible = true;
+                await _ttsService.SpeakAsync(forInk ? "Nenhuma impressora a tinta configurada. Escolha uma da lista." : "Nenhuma impressora Braille configurada. Escolha uma da lista.", true);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[PrinterSelect] Falha a listar impressoras.", ex);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrinterListError"), true);
+            }
+        }
+
+        [RelayCommand]
+        private void CancelPrinterSelect()
+        {
+            IsPrinterSelectModalVisible = false;
+            SelectedPrinter = null;
+        }
+
+        [RelayCommand]
+        private async Task ConfirmPrinterSelect()
+        {
+            var printer = SelectedPrinter;
+            IsPrinterSelectModalVisible = false;
+            if (string.IsNullOrWhiteSpace(printer))
+            {
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_NoPrinterSelected"), true);
+                return;
+            }
+
+            if (_pendingPrintIsInk)
+                await DoPrintInkToAsync(printer);
+            else
+                await DoPrintBrailleToAsync(printer);
+
+            SelectedPrinter = null;
+        }
+
+        // Playlist de repetição de frases: começa na frase que contém o offset indicado.
+        private async Task StartSentencePlaylistAsync(int startOffset)
+        {
+            if (CurrentPageIndex < 0 || CurrentPageIndex >= SessionPages.Count) return;
+
+            string pageText = SessionPages[CurrentPageIndex].PageText ?? string.Empty;
+            _sentencePlaylist = BuildSentencePlaylistForPage(pageText);
+            _playlistIndex = -1;
+            _currentSentenceRepeatsRemaining = 0;
+            _guideWordPending = false;
+
+            if (_sentencePlaylist.Count == 0)
+            {
+                // Sem frases: segue com a leitura contínua a partir do offset.
+                _sentencePlaylist = null;
+                _continuousReadingPageIndex = CurrentPageIndex;
+                _isContinuousReadingActive = true;
+                _lastSpokenWordStart = startOffset;
+                _currentSynthesisOffset = Math.Clamp(startOffset, 0, pageText.Length);
+                if (IsLineReadingActive)
+                    await SpeakNextChunkAsync();
+                else
+                    await SpeakNextNormalChunkAsync();
+                return;
+            }
+
+            int firstIndex = _sentencePlaylist.FindIndex(s => s.OffsetInPage + s.Text.Length > startOffset);
+            if (firstIndex < 0) firstIndex = _sentencePlaylist.Count;
+
+            _playlistIndex = firstIndex - 1;
+            _continuousReadingPageIndex = CurrentPageIndex;
+            _isContinuousReadingActive = true;
+            await SpeakNextSentenceInPlaylistAsync();
+        }
+
+        // Fala a próxima entrada da playlist (palavra-guia, repetição ou frase seguinte).
+        // Devolve false quando a playlist terminou.
+        private async Task<bool> SpeakNextSentenceInPlaylistAsync()
+        {
+            _isUnitSpeechActive = false;
+            if (_sentencePlaylist == null) return false;
+
+            if (_guideWordPending)
+            {
+                _guideWordPending = false;
+                var current = _sentencePlaylist[_playlistIndex];
+                _lastSpokenWordStart = current.OffsetInPage;
+                await _ttsService.SpeakAsync(current.Text, false, null, current.OffsetInPage);
+                return true;
+            }
+
+            if (_currentSentenceRepeatsRemaining > 0)
+            {
+                _currentSentenceRepeatsRemaining--;
+                var repeated = _sentencePlaylist[_playlistIndex];
+                _lastSpokenWordStart = repeated.OffsetInPage;
+                if (!(ActiveProfile?.TextRepetitionByWord ?? false))
+                {
+                    _guideWordPending = true;
+                    await _ttsService.SpeakAsync(GetRepetitionGuideWord() + ".", false, null, repeated.OffsetInPage);
+                }
+                else
+                {
+                    await _ttsService.SpeakAsync(repeated.Text, false, null, repeated.OffsetInPage);
+                }
+                return true;
+            }
+
+            _playlistIndex++;
+            if (_playlistIndex >= _sentencePlaylist.Count)
+            {
+                _playlistIndex = -1;
+                _sentencePlaylist = null;
+                return false;
+            }
+
+            var next = _sentencePlaylist[_playlistIndex];
+            _currentSentenceRepeatsRemaining = Math.Max(0, next.TimesToSpeak - 1);
+            _lastSpokenWordStart = next.OffsetInPage;
+            await _ttsService.SpeakAsync(next.Text, false, null, next.OffsetInPage);
+            return true;
+        }
+
+        private void ClearPlaylist()
+        {
+            _sentencePlaylist = null;
+            _playlistIndex = -1;
+            _currentSentenceRepeatsRemaining = 0;
+            _guideWordPending = false;
+        }
+
+        // Salta para o marcador seguinte/anterior; no fim do documento dá a volta com um som.
+        private async Task NavigateToAdjacentBookmarkAsync(bool forward)
+        {
+            var pageIds = SessionPages.Select(p => p.Id).ToList();
+            if (pageIds.Count == 0) return;
+
+            Guid currentPageId = SessionPages[CurrentPageIndex].Id;
+            int cursor = _navCursor;
+            var target = forward
+                ? _bookmarkService.Next(pageIds, currentPageId, cursor)
+                : _bookmarkService.Previous(pageIds, currentPageId, cursor);
+
+            bool wrapped = false;
+            if (target is null)
+            {
+                target = forward
+                    ? _bookmarkService.Next(pageIds, pageIds[0], -1)
+                    : _bookmarkService.Previous(pageIds, pageIds[pageIds.Count - 1], int.MaxValue);
+                if (target is not null) wrapped = true;
+            }
+
+            if (target is null)
+            {
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_NoBookmarks"), true);
+                return;
+            }
+
+            if (wrapped) _bookmarkSounds.PlayWrap();
+
+            if (target.PageId != currentPageId)
+            {
+                int pageIndex = pageIds.IndexOf(target.PageId);
+                if (pageIndex < 0) return;
+                CurrentPageIndex = pageIndex;
+            }
+
+            string pageText = SessionPages[CurrentPageIndex].PageText ?? string.Empty;
+            int offset = Math.Clamp(target.CharOffset, 0, pageText.Length);
+            _navCursor = offset;
+
+            try { _ttsService.Stop(); } catch { }
+
+            if (IsLineReadingActive)
+            {
+                _dispatcherService.RunOnUIThread(() =>
+                {
+                    foreach (var segment in WordSegments)
+                        segment.IsActive = false;
+                    ActiveWordIndex = -1;
+                    HighlightWordStart = -1;
+                    HighlightWordLength = 0;
+                });
+                Interlocked.Exchange(ref _isChunkChaining, 0);
+                _isPageTransitionPending = false;
+                await StartLineReadingFromOffsetAsync(offset);
+            }
+            else if (IsTextRepetitionEffective())
+            {
+                ClearPlaylist();
+                await StartSentencePlaylistAsync(offset);
+            }
+            else
+            {
+                if (string.IsNullOrWhiteSpace(pageText.Substring(offset))) return;
+
+                _continuousReadingPageIndex = CurrentPageIndex;
+                _isContinuousReadingActive = true;
+                _lastSpokenWordStart = offset;
+                _currentSynthesisOffset = offset;
+                await SpeakNextNormalChunkAsync();
+            }
+        }
+
+        private async Task SpeakUnitAsync(string pageText, int start, int end)
+        {
+            try { _ttsService.Stop(); } catch { }
+
+            if (start < 0) start = 0;
+            if (end > pageText.Length) end = pageText.Length;
+            if (end <= start) return;
+
+            string textToSpeak = pageText.Substring(start, end - start);
+            if (string.IsNullOrWhiteSpace(textToSpeak)) return;
+
+            // Prende a fala à unidade: a cadeia de chunks, a leitura contínua e a playlist
+            // de repetição de frases são desligadas, senão continuariam a ler por cima.
+            _isContinuousReadingActive = false;
+            _continuousReadingPageIndex = -1;
+            Interlocked.Exchange(ref _isChunkChaining, 0);
+            _isPageTransitionPending = false;
+            ClearPlaylist();
+
+            _isUnitSpeechActive = true;
+
+            // Passa o offset da unidade na página para o TTS.
+            await _ttsService.SpeakAsync(textToSpeak, false, null, start);
+        }
+
+        private static List<(int Start, int End)> BuildUnitBoundaries(string pageText, NavigationUnit unit)
+        {
+            var bounds = new List<(int Start, int End)>();
+            if (string.IsNullOrEmpty(pageText)) return bounds;
+
+            switch (unit)
+            {
+                case NavigationUnit.Word:
+                    foreach (Match wm in Regex.Matches(pageText, @"\S+"))
+                        bounds.Add((wm.Index, wm.Index + wm.Length));
+                    break;
+
+                case NavigationUnit.Sentence:
+                    foreach (Match sm in Regex.Matches(pageText, @"[^.!?]+[.!?]*"))
+                    {
+                        if (!string.IsNullOrWhiteSpace(sm.Value))
+                            bounds.Add((sm.Index, sm.Index + sm.Length));
+                    }
+                    break;
+
+                case NavigationUnit.Paragraph:
+                {
+                    int paraStart = 0;
+                    var nlMatches = Regex.Matches(pageText, @"\n{2,}");
+                    foreach (Match m in nlMatches)
+                    {
+                        if (m.Index > paraStart)
+                        {
+                            var candidate = pageText.Substring(paraStart, m.Index - paraStart);
+                            if (!string.IsNullOrWhiteSpace(candidate))
+                                bounds.Add((paraStart, m.Index));
+                        }
+                        paraStart = m.Index + m.Length;
+                    }
+                    if (paraStart < pageText.Length)
+                    {
+                        var candidate = pageText.Substring(paraStart);
+                        if (!string.IsNullOrWhiteSpace(candidate))
+                            bounds.Add((paraStart, pageText.Length));
+                    }
+                    break;
+                }
+
+                case NavigationUnit.Page:
+                    bounds.Add((0, pageText.Length));
+                    break;
+            }
+
+            return bounds;
+        }
+    }
+}

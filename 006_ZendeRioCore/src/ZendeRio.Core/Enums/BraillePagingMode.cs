@@ -1,0 +1,7 @@
+namespace ZendeRio.Core.Enums;
+
+public enum BraillePagingMode
+{
+    FillLine,
+    WordBoundary,
+}

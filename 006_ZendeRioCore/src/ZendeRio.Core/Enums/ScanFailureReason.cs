@@ -1,0 +1,9 @@
+namespace ZendeRio.Core.Enums;
+
+public enum ScanFailureReason
+{
+    None = 0,
+    DeviceNotFound = 1,
+    TransferFailed = 2,
+    Unknown = 3,
+}

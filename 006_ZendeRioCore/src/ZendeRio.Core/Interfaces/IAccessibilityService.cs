@@ -1,0 +1,6 @@
+namespace ZendeRio.Core.Interfaces;
+
+public interface IAccessibilityService
+{
+    public bool IsScreenReaderActive { get; }
+}

@@ -1,0 +1,7 @@
+namespace ZendeRio.Core.Interfaces;
+
+public interface IDispatcherService
+{
+    public void RunOnUIThread(Action action);
+    public void ExitApp();
+}

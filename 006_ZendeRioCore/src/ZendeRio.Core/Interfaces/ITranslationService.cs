@@ -1,0 +1,6 @@
+namespace ZendeRio.Core.Interfaces;
+
+public interface ITranslationService
+{
+    string GetString(string key);
+}

@@ -1,0 +1,3 @@
+namespace ZendeRio.Core.Models;
+
+public record DaisyChapter(string Title, string Text, int Level);

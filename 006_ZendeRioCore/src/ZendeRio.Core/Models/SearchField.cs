@@ -1,0 +1,10 @@
+namespace ZendeRio.Core.Models;
+
+public enum SearchField
+{
+    Title,
+    Author,
+    Isbn,
+    Category,
+    Keyword,
+}

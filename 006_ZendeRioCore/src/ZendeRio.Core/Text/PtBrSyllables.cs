@@ -1,0 +1,3 @@
+namespace ZendeRio.Core.Text;
+
+public enum SyllableRender { Ipa = 0, Text = 1, Spell = 2 }

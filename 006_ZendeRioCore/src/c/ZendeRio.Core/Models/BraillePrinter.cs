@@ -1,0 +1,3 @@
+namespace ZendeRio.Core.Models;
+
+public sealed record BraillePrinterInfo(string Name, string PortName, string DriverName, BraillePrinterTransport Transport, bool IsOffline);
