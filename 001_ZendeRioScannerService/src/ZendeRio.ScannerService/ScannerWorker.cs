@@ -307,13 +307,16 @@ namespace ZendeRio.ScannerService
         private async Task StartUiPipeServer(CancellationToken token)
         {
             // Security Descriptor: Allow users (UI) to connect
-            var ps = CreatePipeSecurity();
+            var ps = OperatingSystem.IsWindows() ? CreatePipeSecurity() : null;
 
             while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    var server = NamedPipeServerStreamAcl.Create(
+                    // Fora do Windows não há ACL: o mesmo pipe, sem PipeSecurity.
+                    var server = ps == null
+                        ? new NamedPipeServerStream("ZendeRioScannerPipe", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous)
+                        : NamedPipeServerStreamAcl.Create(
                         "ZendeRioScannerPipe",
                         PipeDirection.InOut,
                         NamedPipeServerStream.MaxAllowedServerInstances,
@@ -375,13 +378,16 @@ namespace ZendeRio.ScannerService
 
         private async Task StartTriggerPipeServer(CancellationToken token)
         {
-            var ps = CreatePipeSecurity();
+            var ps = OperatingSystem.IsWindows() ? CreatePipeSecurity() : null;
 
             while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    var server = NamedPipeServerStreamAcl.Create(
+                    // Fora do Windows não há ACL: o mesmo pipe, sem PipeSecurity.
+                    var server = ps == null
+                        ? new NamedPipeServerStream("ZendeRioScannerTrigger", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous)
+                        : NamedPipeServerStreamAcl.Create(
                         "ZendeRioScannerTrigger",
                         PipeDirection.InOut,
                         NamedPipeServerStream.MaxAllowedServerInstances,

@@ -10,8 +10,3 @@ public enum LoginOutcome
     NetworkError,
     ServerError,
 }
-
-/// <summary>Par de credenciais do usuário na biblioteca.</summary>
-public sealed record LibraryCredentials(string Identifier, string Password);
-
-public sealed record LoginResult(LoginOutcome Outcome, string? Error = null);

@@ -104,7 +104,7 @@ public static class SyllablePhonetizer
             var alone = cur.Onset.Length == 0 && cur.Coda.Length == 0 && cur.Nucleus.Length == 1;
             var bare = alone && stressed ? BareStressedVowel(ipa) : null;
             if (bare is { } b)
-                result.Add(new PhoneticSyllable(sylls[i], b.Ipa, stressed, b.Render, b.Text, Spliceable: true));
+                result.Add(new PhoneticSyllable(sylls[i], b.Ipa, stressed, b.Render, b.Text, isBareVowel: true));
             else
                 result.Add(new PhoneticSyllable(sylls[i], ipa, stressed, SyllableRender.Ipa, "", alone));
         }
