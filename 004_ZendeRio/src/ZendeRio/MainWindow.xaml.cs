@@ -123,7 +123,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                 {
                     DispatcherQueue.TryEnqueue(() =>
                     {
-                        _ = _ttsService.SpeakAsync(_translationService.GetString("Main_TTS_OpeningScan"), flush: true);
+                        _ = _ttsService.SpeakAsync(_translationService.GetString("Main_TTS_OpeningScan"), isPriority: true);
                         ContentFrame.Navigate(typeof(MainDashboardView), "HardwareScan", new EntranceNavigationTransitionInfo());
                         this.Activate();
                     });
@@ -510,7 +510,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
         string prefix = _translationService.GetString("WhereAmI_Prefix");
         string screenName = _translationService.GetString(entryKey);
-        await _ttsService.SpeakAsync($"{prefix} {screenName}", flush: true);
+        await _ttsService.SpeakAsync($"{prefix} {screenName}", isPriority: true);
     }
 
     private async Task AnnounceShortcutsHelpAsync()
@@ -542,7 +542,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         }
         parts.Add(navigation);
 
-        await _ttsService.SpeakAsync(string.Join(" ", parts), flush: true);
+        await _ttsService.SpeakAsync(string.Join(" ", parts), isPriority: true);
     }
 
     // Persistência de Settings com debounce
@@ -569,7 +569,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         ScheduleSaveSettings();
 
         string msgFormat = _translationService.GetString("SettingsVM_TTS_Speed");
-        await _ttsService.SpeakAsync(string.Format(msgFormat, _currentSettings.TtsSpeed.ToString("F1")), flush: true);
+        await _ttsService.SpeakAsync(string.Format(msgFormat, _currentSettings.TtsSpeed.ToString("F1")), isPriority: true);
     }
 
     // Ajuda Contextualizada
@@ -593,7 +593,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                 if (!string.IsNullOrEmpty(helpText) && helpText != helpKey)
                 {
                     _ttsService.Stop();
-                    await _ttsService.SpeakAsync(helpText, flush: true);
+                    await _ttsService.SpeakAsync(helpText, isPriority: true);
                 }
             }
         }
@@ -613,7 +613,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             _welcomeMessageSpoken = true;
             var welcomeTemplate = _translationService.GetString("Main_Welcome_Startup");
-            await _ttsService.SpeakAsync(welcomeTemplate, flush: true);
+            await _ttsService.SpeakAsync(welcomeTemplate, isPriority: true);
         }
 
         // Conecta o leitor Braille em segundo plano.
@@ -818,7 +818,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
         if (!isConnected)
         {
-            await _ttsService.SpeakAsync(_translationService.GetString("Main_Scanner_NotFound_TTS"), flush: true);
+            await _ttsService.SpeakAsync(_translationService.GetString("Main_Scanner_NotFound_TTS"), isPriority: true);
         }
 
         _scannerStartupDone = true;
@@ -835,7 +835,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             if (!_scannerStartupDone) return;
 
             string key = isAvailable ? "Main_Scanner_Connected_TTS" : "Main_Scanner_Disconnected_TTS";
-            await _ttsService.SpeakAsync(_translationService.GetString(key), flush: true);
+            await _ttsService.SpeakAsync(_translationService.GetString(key), isPriority: true);
         });
     }
 
@@ -959,7 +959,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
             // Interrompe falas antigas e anuncia que a tela foi alterada
             _ttsService.Stop();
-            await _ttsService.SpeakAsync(announcementMessage, flush: true);
+            await _ttsService.SpeakAsync(announcementMessage, isPriority: true);
         }
     }
 
@@ -972,7 +972,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             var vm = App.GetService<MainDashboardViewModel>();
             if (vm == null || !vm.HasText)
             {
-                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoDocumentToSave"), flush: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoDocumentToSave"), isPriority: true);
                 return;
             }
 
@@ -999,13 +999,13 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             var vm = App.GetService<MainDashboardViewModel>();
             if (vm == null || !vm.HasText)
             {
-                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoDocumentToPrintBraille"), flush: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoDocumentToPrintBraille"), isPriority: true);
                 return;
             }
 
             if (string.IsNullOrWhiteSpace(vm.ActiveProfile?.DefaultPrinterName))
             {
-                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoBraillePrinterConfigured"), flush: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Hardware_Msg_NoBraillePrinterConfigured"), isPriority: true);
                 return;
             }
 
@@ -1040,7 +1040,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             }
             else
             {
-                _ = _ttsService.SpeakAsync(_translationService.GetString("Main_TTS_OpeningImport"), flush: true);
+                _ = _ttsService.SpeakAsync(_translationService.GetString("Main_TTS_OpeningImport"), isPriority: true);
                 ContentFrame.Navigate(typeof(ZendeRio.Views.MainDashboardView), "HardwareImport", new EntranceNavigationTransitionInfo());
                 this.Activate();
             }
@@ -1176,7 +1176,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             _sharedExitAnnouncementPrefix = null;
         }
 
-        await _ttsService.SpeakAsync(text, flush: true);
+        await _ttsService.SpeakAsync(text, isPriority: true);
     }
 
     private TaskCompletionSource<SharedExitChoice>? _sharedExitModalTcs;

@@ -121,4 +121,96 @@ namespace ZendeRio.Converters
             throw new NotSupportedException();
         }
     }
+
+    public class EqualityToBrushConverter : IValueConverter
+    {
+        public Brush? TrueBrush { get; set; }
+        public Brush? FalseBrush { get; set; }
+
+        public object? Convert(object value, Type targetType, object parameter, string language)
+        {
+            bool equal = value != null && parameter != null
+                && value.ToString()!.Equals(parameter.ToString(), StringComparison.OrdinalIgnoreCase);
+            return equal ? TrueBrush : FalseBrush;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    public class BooleanToVisibilityInverseConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+        {
+            return value is bool b && b ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+        {
+            return value is Visibility visibility && visibility != Visibility.Visible;
+        }
+    }
+
+    // Conversores do layout do teleprompter (true = modo teleprompter: uma linha que corre na horizontal).
+    // Com ConverterParameter="Inverted" o valor é invertido, como no BoolToScrollBarVisibilityConverter.
+    internal static class BoolParameter
+    {
+        public static bool Read(object value, object parameter)
+        {
+            bool b = value is bool v && v;
+            return parameter?.ToString() == "Inverted" ? !b : b;
+        }
+    }
+
+    public class BoolToTextWrappingConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+            => BoolParameter.Read(value, parameter) ? TextWrapping.NoWrap : TextWrapping.Wrap;
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
+
+    public class BoolToVerticalAlignmentConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+            => BoolParameter.Read(value, parameter) ? VerticalAlignment.Center : VerticalAlignment.Top;
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
+
+    public class BoolToHorizontalAlignmentConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+            => BoolParameter.Read(value, parameter) ? HorizontalAlignment.Left : HorizontalAlignment.Stretch;
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
+
+    public class BoolToScrollModeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, string language)
+            => BoolParameter.Read(value, parameter) ? ScrollMode.Enabled : ScrollMode.Disabled;
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
+
+    public class BoolToThicknessConverter : IValueConverter
+    {
+        // ConverterParameter = espessura uniforme quando true; false = 0.
+        public object Convert(object value, Type targetType, object parameter, string language)
+        {
+            double.TryParse(parameter?.ToString(), System.Globalization.NumberStyles.Float,
+                System.Globalization.CultureInfo.InvariantCulture, out double size);
+            return value is bool b && b ? new Thickness(size) : new Thickness(0);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, string language)
+            => throw new NotSupportedException();
+    }
 }

@@ -109,13 +109,6 @@ namespace ZendeRio
 
         #region Global Theme Switching
 
-        /// <summary>
-        /// Disparado quando UpdateThemeResources() termina de aplicar as cores.
-        /// </summary>
-        public static event Action? ThemeChanged;
-
-        public static string CurrentAppTheme { get; private set; } = "Padrão";
-
         public static void UpdateThemeResources(string theme)
         {
             CurrentAppTheme = string.IsNullOrEmpty(theme) ? "Padrão" : theme;
