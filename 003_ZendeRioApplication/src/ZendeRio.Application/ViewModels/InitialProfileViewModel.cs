@@ -66,10 +66,10 @@ namespace ZendeRio.Application.ViewModels
             switch (profileType.ToLower())
             {
                 case "tdah":
-                    targetPresetType = ProfileType.TDAH;
+                    targetPresetType = ProfileType.Tdah;
                     break;
                 case "tea":
-                    targetPresetType = ProfileType.TEA;
+                    targetPresetType = ProfileType.Tea;
                     break;
                 case "dislexia":
                     targetPresetType = ProfileType.Dislexia;

@@ -74,7 +74,7 @@ namespace ZendeRio.Application.ViewModels
             Items.Clear();
             foreach (var lib in _registry.Available)
             {
-                var hasCreds = await _credentials.HasCredentialsAsync(lib.Info.Id);
+                var hasCreds = await _credentials.HasCredentialsAsync(lib.Info.Id, CancellationToken.None);
                 Items.Add(new LibraryAccountItem(lib.Info, hasCreds, _translationService));
             }
         }
@@ -99,7 +99,7 @@ namespace ZendeRio.Application.ViewModels
 
             if (string.IsNullOrEmpty(id)) return;
 
-            await _credentials.DeleteAsync(id);
+            await _credentials.DeleteAsync(id, CancellationToken.None);
             var item = Items.FirstOrDefault(i => i.Info.Id == id);
             if (item is not null) item.HasCredentials = false;
 

@@ -4,11 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ZendeRio.Application.Services;
-using ZendeRio.Application.Services.Interfaces;
 using ZendeRio.Core.Enums;
 using ZendeRio.Core.Models;
-using ZendeRio.Core.Models.Science;
 
 namespace ZendeRio.Application.ViewModels
 {
@@ -19,7 +16,7 @@ namespace ZendeRio.Application.ViewModels
             try
             {
                 StatusMessage = _translationService.GetString("Dashboard_Status_PrintingInk");
-                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintingInk"), interrupt: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintingInk"), isPriority: true);
 
                 var imagePaths = SessionPages
                     .Select(p => p.ImagePath)
@@ -42,7 +39,7 @@ namespace ZendeRio.Application.ViewModels
             catch (Exception ex)
             {
                 _logger.LogError("[Print Ink] Erro", ex);
-                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintInkError"), interrupt: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintInkError"), isPriority: true);
             }
             finally
             {
@@ -55,7 +52,7 @@ namespace ZendeRio.Application.ViewModels
             try
             {
                 StatusMessage = _translationService.GetString("Dashboard_Status_PrintingBraille");
-                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintingBraille"), interrupt: true);
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_PrintingBraille"), isPriority: true);
                 var result = await _printerService.PrintRawTextAsync(printerName, RecognizedText);
                 StatusMessage = _translationService.GetString("Dashboard_Status_SentBraille");
                 if (result.UsedFallback)
@@ -63,7 +60,7 @@ namespace ZendeRio.Application.ViewModels
                     var key = result.Transport == BraillePrinterTransport.Network
                         ? "PrintBraille_TTS_FallbackUsb"
                         : "PrintBraille_TTS_FallbackNetwork";
-                    await _ttsService.SpeakAsync(_translationService.GetString(key), interrupt: true);
+                    await _ttsService.SpeakAsync(_translationService.GetString(key), isPriority: true);
                 }
             }
             catch (Exception ex)
@@ -78,7 +75,7 @@ namespace ZendeRio.Application.ViewModels
                     "SPOOL_FAILED"      => "PrintBraille_Error_SpoolFailed",
                     _                   => "PrintBraille_Error_Generic"
                 };
-                await _ttsService.SpeakAsync(_translationService.GetString(key), interrupt: true);
+                await _ttsService.SpeakAsync(_translationService.GetString(key), isPriority: true);
             }
             finally
             {
@@ -89,7 +86,7 @@ namespace ZendeRio.Application.ViewModels
         [RelayCommand]
         private void OpenDigitalLibraries()
         {
-            _ = Task.Run(() => _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_DigitalLibraries"), interrupt: true));
+            _ = Task.Run(() => _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_DigitalLibraries"), isPriority: true));
             _navigationService.NavigateTo("library_hub");
         }
 
@@ -97,7 +94,7 @@ namespace ZendeRio.Application.ViewModels
         private void OpenSettings()
         {
             var sw = Core.Diagnostics.PerfLog.BeginSection("OpenSettings (click → navigate)");
-            _ = Task.Run(() => _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SettingsPage"), interrupt: true));
+            _ = Task.Run(() => _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_SettingsPage"), isPriority: true));
             Core.Diagnostics.PerfLog.Mark("SpeakAsync dispatched via Task.Run", sw);
             _navigationService.NavigateTo("settings");
             Core.Diagnostics.PerfLog.EndSection("OpenSettings (click → navigate)", sw);
@@ -108,89 +105,5 @@ namespace ZendeRio.Application.ViewModels
         {
             _navigationService.NavigateTo("initial_profile");
         }
-
-        [ObservableProperty]
-        private int _activeWordIndex = -1;
-
-        [ObservableProperty]
-        private int _highlightWordStart = 0;
-
-        [ObservableProperty]
-        private int _highlightWordLength = 0;
-
-        [ObservableProperty]
-        private WordBox? _currentImageHighlightBox;
-
-        [ObservableProperty]
-        private bool _hasImageHighlight = false;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(CurrentImagePath))]
-        [NotifyPropertyChangedFor(nameof(HasImage))]
-        [NotifyPropertyChangedFor(nameof(HasContent))]
-        [NotifyPropertyChangedFor(nameof(CanToggleView))]
-        [NotifyPropertyChangedFor(nameof(PageIndicator))]
-        [NotifyPropertyChangedFor(nameof(CanGoPreviousPage))]
-        [NotifyPropertyChangedFor(nameof(CanGoNextPage))]
-        [NotifyPropertyChangedFor(nameof(CurrentPageText))]
-        [NotifyPropertyChangedFor(nameof(CurrentPageBookmarkOffsetsCsv))]
-        private int _currentPageIndex = 0;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(CurrentBackgroundColor))]
-        [NotifyPropertyChangedFor(nameof(CurrentTextColor))]
-        [NotifyPropertyChangedFor(nameof(IsWordHighlightEnabled))]
-        [NotifyPropertyChangedFor(nameof(HighlightBackgroundColor))]
-        [NotifyPropertyChangedFor(nameof(HighlightForegroundColor))]
-        [NotifyPropertyChangedFor(nameof(CurrentFontFamily))]
-        [NotifyPropertyChangedFor(nameof(ReadingLineHeight))]
-        [NotifyPropertyChangedFor(nameof(ReadingCharacterSpacing))]
-        [NotifyPropertyChangedFor(nameof(IsMuted))]
-        [NotifyPropertyChangedFor(nameof(VolumeIconOpacity))]
-        [NotifyPropertyChangedFor(nameof(CanToggleMute))]
-        [NotifyPropertyChangedFor(nameof(ImageModeFilterIndex))]
-        [NotifyPropertyChangedFor(nameof(IsReadingBlockModeEnabled))]
-        private UserProfile _activeProfile = default!;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(CanToggleMute))]
-        private bool _isBrailleConnected = false;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(ScannerIconOpacity))]
-        private bool _isScannerConnected = false;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsLineReadingActive))]
-        [NotifyPropertyChangedFor(nameof(IsTeleprompterActive))]
-        [NotifyPropertyChangedFor(nameof(IsNormalReadingActive))]
-        [NotifyPropertyChangedFor(nameof(IsReadingBlockModeEnabled))]
-        private ReadingMode _activeReadingMode = ReadingMode.NormalReading;
-
-        [ObservableProperty]
-        private string _activeProfileName = default!;
-
-        [ObservableProperty]
-        private string _activeProfileFullName = default!;
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(HeaderTitle))]
-        private string _documentTitle = default!;
-
-        [ObservableProperty]
-        private bool _isAiEnabled = false;
-
-        [ObservableProperty]
-        private bool _hasAiSubscription = false;
-        
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(BlankWarningVisible))]
-        [NotifyPropertyChangedFor(nameof(EmptyDocPromptVisible))]
-        [NotifyPropertyChangedFor(nameof(IsProcessingOverEmpty))]
-        [NotifyPropertyChangedFor(nameof(IsProcessingOverText))]
-        private bool _isProcessing = false;
-
-        [ObservableProperty]
-        private string _statusMessage = default!;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ZendeRio.Core.Constants;
 using ZendeRio.Core.Enums;
 using ZendeRio.Core.Interfaces;
 using ZendeRio.Core.Models;
@@ -92,9 +91,9 @@ namespace ZendeRio.Application.ViewModels
         [NotifyPropertyChangedFor(nameof(IsReadingBlockModeEnabled))]
         private ReadingMode _activeReadingMode;
 
-        public bool IsLineReadingActive => ActiveReadingMode == ReadingMode.LineReading;
+        public bool IsLineReadingActive => ActiveReadingMode == ReadingMode.Line;
         public bool IsTeleprompterActive => ActiveReadingMode == ReadingMode.Teleprompter;
-        public bool IsNormalReadingActive => ActiveReadingMode == ReadingMode.NormalReading;
+        public bool IsNormalReadingActive => ActiveReadingMode == ReadingMode.Normal;
         public bool IsReadingBlockModeEnabled => !IsTeleprompterActive && (ActiveProfile?.IsBlockModeEnabled ?? false);
 
         // ── Chunked speech: state machine ────────────────────────
@@ -141,7 +140,7 @@ namespace ZendeRio.Application.ViewModels
         [NotifyPropertyChangedFor(nameof(EmptyDocPromptVisible))]
         [NotifyPropertyChangedFor(nameof(IsProcessingOverEmpty))]
         [NotifyPropertyChangedFor(nameof(IsProcessingOverText))]
-        private string _recognizedText;
+        private string? _recognizedText;
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(BlankWarningVisible))]
@@ -152,7 +151,7 @@ namespace ZendeRio.Application.ViewModels
         public bool HasContent => HasText || HasImage;
 
         [ObservableProperty]
-        private string _importedImagePath;
+        private string? _importedImagePath;
 
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(IsTextViewActive))]
@@ -171,6 +170,35 @@ namespace ZendeRio.Application.ViewModels
 
         public string CurrentBackgroundColor => ActiveProfile?.ContrastCycle.ElementAtOrDefault(ActiveProfile.ContrastProfileIndex)?.BackgroundColor ?? "#FFFFFF";
         public string CurrentTextColor => ActiveProfile?.ContrastCycle.ElementAtOrDefault(ActiveProfile.ContrastProfileIndex)?.TextColor ?? "#000000";
+
+        // Destaque da palavra: mesma regra da pré-visualização nas Definições (PreviewHighlightBG/FG).
+        private ColorContrastPreset? CurrentContrastPreset => ActiveProfile?.ContrastCycle.ElementAtOrDefault(ActiveProfile.ContrastProfileIndex);
+        public bool IsWordHighlightEnabled => ActiveProfile?.IsWordHighlightEnabled ?? true;
+        public string HighlightBackgroundColor => (IsWordHighlightEnabled ? CurrentContrastPreset?.HighlightOutlineColor : CurrentContrastPreset?.BackgroundColor) ?? "#FFFF00";
+        public string HighlightForegroundColor => (IsWordHighlightEnabled ? CurrentContrastPreset?.HighlightTextColor : CurrentContrastPreset?.TextColor) ?? "#000000";
+        public string CurrentFontFamily => ActiveProfile?.FontFamily ?? "Arial";
+        public double ReadingLineHeight => (ActiveProfile?.ReadingFontSize ?? UserSettings.BaseReadingFontSize) * (ActiveProfile?.LineSpacing ?? 1.0) * UserSettings.BaseReadingLineHeightFactor;
+        public int ReadingCharacterSpacing
+        {
+            get
+            {
+                var ws = ActiveProfile?.WordSpacing ?? 1.0;
+                return ws <= 1.5 ? 0 : (ws <= 2.5 ? 80 : 160);
+            }
+        }
+        public int ImageModeFilterIndex => ActiveProfile?.ImageModeFilterIndex ?? -1;
+
+        public string HeaderTitle => string.IsNullOrEmpty(DocumentTitle) ? _translationService.GetString("AppTitle") : DocumentTitle;
+        public bool BlankWarningVisible => IsLastDocumentBlank && !IsProcessing;
+        public string BlankWarningText => IsLastDocumentBlank ? _translationService.GetString("Dashboard_Status_BlankDocument") : string.Empty;
+        public bool EmptyDocPromptVisible => !HasText && !IsProcessing && !IsLastDocumentBlank;
+        public bool IsProcessingOverEmpty => IsProcessing && !HasText;
+        public bool IsProcessingOverText => IsProcessing && HasText;
+        public bool IsTextViewActive => HasText && !IsImageViewActive;
+
+        // Linha guia: 1 = horizontal, 2 = vertical (como o FocusCurtainMode na vista).
+        public bool IsGuideLineHorizontal => GuideLineMode == 1;
+        public bool IsGuideLineVertical => GuideLineMode == 2;
 
         public const double ImageZoomMin = 1.0;
         public const double ImageZoomMax = 5.0;
@@ -214,7 +242,7 @@ namespace ZendeRio.Application.ViewModels
         private bool _isPrinterSelectModalVisible;
 
         [ObservableProperty]
-        private string _selectedPrinter;
+        private string? _selectedPrinter;
 
         private AddPageResumeState _addPageResumeState;
         private AddPageResumeState _navResumeState;

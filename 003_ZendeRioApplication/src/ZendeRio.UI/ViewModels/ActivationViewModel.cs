@@ -89,7 +89,7 @@ namespace ZendeRio.Application.ViewModels
             Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(dataPackage);
 
             var copiedMessage = _translationService.GetString("Activation_Msg_Copied");
-            _ttsService.SpeakAsync(copiedMessage, interrupt: true);
+            _ttsService.SpeakAsync(copiedMessage, isPriority: true);
 
             // Feedback de transição de ícone.
             CopyIconPath = "ms-appx:///Assets/Icons/clipboard_copied.svg";
@@ -104,7 +104,7 @@ namespace ZendeRio.Application.ViewModels
         private async Task SpeakHardwareId()
         {
             var prefix = _translationService.GetString("Activation_ReadID_Prefix");
-            await _ttsService.SpeakAsync($"{prefix} {HardwareId}", interrupt: true);
+            await _ttsService.SpeakAsync($"{prefix} {HardwareId}", isPriority: true);
         }
 
         /// <summary>
@@ -129,14 +129,14 @@ namespace ZendeRio.Application.ViewModels
                 {
                     StatusColorHex = "#0056B3";
                     StatusMessage = _translationService.GetString("Activation_Status_Success");
-                    await _ttsService.SpeakAsync(StatusMessage, interrupt: true);
+                    await _ttsService.SpeakAsync(StatusMessage, isPriority: true);
                     ActivationSuccess?.Invoke(this, EventArgs.Empty);
                 }
                 else
                 {
                     StatusColorHex = "#8B0000";
                     StatusMessage = _translationService.GetString("Activation_Status_Error");
-                    await _ttsService.SpeakAsync(StatusMessage, interrupt: true);
+                    await _ttsService.SpeakAsync(StatusMessage, isPriority: true);
                     _logger?.LogWarning($"Ativação recusada: ficheiro de licença inválido ('{filePath}').");
                 }
             }
@@ -144,7 +144,7 @@ namespace ZendeRio.Application.ViewModels
             {
                 StatusColorHex = "#8B0000";
                 StatusMessage = string.Format(_translationService.GetString("Activation_Msg_ImportError"), ex.Message);
-                await _ttsService.SpeakAsync(StatusMessage, interrupt: true);
+                await _ttsService.SpeakAsync(StatusMessage, isPriority: true);
                 _logger?.LogError("Falha ao importar/activar a licença.", ex);
             }
         }
@@ -159,7 +159,7 @@ namespace ZendeRio.Application.ViewModels
         public async Task AnnounceStatus()
         {
             var welcomeMessage = _translationService.GetString("Activation_Welcome_TTS");
-            await _ttsService.SpeakAsync(welcomeMessage, interrupt: true);
+            await _ttsService.SpeakAsync(welcomeMessage, isPriority: true);
         }
     }
 }

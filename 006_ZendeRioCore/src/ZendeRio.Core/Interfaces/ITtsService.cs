@@ -42,6 +42,7 @@ public interface ITtsService
     public void Rewind(TimeSpan amount);
     public void Restart();
     public void SetVolume(double volume);
+    public void SetRate(double rate);
     public Task SaveAudioToFileAsync(string text, string filePath);
     public void SetVoice(string voiceId);
 

@@ -153,7 +153,7 @@ namespace ZendeRio.Application.ViewModels
         // opacidade do ícone de volume
         public double VolumeIconOpacity => IsMuted ? 0.35 : 1.0;
 
-        public bool CanToggleMute => ActiveProfile?.Type != ProfileType.Cego || IsBrailleConnected;
+        public bool CanToggleMute => ActiveProfile?.Type != ProfileType.Cegueira || IsBrailleConnected;
         
         [RelayCommand]
         private async Task ToggleMuteAsync()
@@ -335,12 +335,12 @@ namespace ZendeRio.Application.ViewModels
 
             _bookmarkService.BookmarkAdded += (_, bm) =>
             {
-                _ = _bookmarkSounds.PlayAdded();
+                _bookmarkSounds.PlayAdded();
                 RefreshBookmarkVisuals();
             };
             _bookmarkService.BookmarkRemoved += (_, bm) =>
             {
-                _ = _bookmarkSounds.PlayRemoved();
+                _bookmarkSounds.PlayRemoved();
                 RefreshBookmarkVisuals();
             };
 
@@ -399,7 +399,7 @@ namespace ZendeRio.Application.ViewModels
             if (previousProfileId.HasValue && ActiveProfile != null && !Equals(ActiveProfile.Id, previousProfileId))
             {
                 // perfil mudou: repõe o modo de leitura
-                ActiveReadingMode = ReadingMode.Desligado;
+                ActiveReadingMode = ReadingMode.Normal;
             }
             ActiveProfileName = ToInitials(ActiveProfile.Name);
             ActiveProfileFullName = (ActiveProfile.Name ?? string.Empty).ToUpperInvariant();
@@ -669,8 +669,8 @@ namespace ZendeRio.Application.ViewModels
                     var failure = _scannerService.LastFailureReason;
                     var (statusKey, ttsKey) = failure switch
                     {
-                        ScanFailureReason.NotFound => ("Scanner_Status_ScanErrorNotFound", "Scanner_TTS_ScanErrorNotFound"),
-                        ScanFailureReason.Locked => ("Scanner_Status_ScanErrorLocked", "Scanner_TTS_ScanErrorLocked"),
+                        ScanFailureReason.DeviceNotFound => ("Scanner_Status_ScanErrorNotFound", "Scanner_TTS_ScanErrorNotFound"),
+                        ScanFailureReason.TransferFailed => ("Scanner_Status_ScanErrorLocked", "Scanner_TTS_ScanErrorLocked"),
                         _ => ("Scanner_Status_ScanError", "Scanner_TTS_ScanError")
                     };
                     StatusMessage = _translationService.GetString(statusKey);
@@ -713,6 +713,157 @@ namespace ZendeRio.Application.ViewModels
             }
             
             await ImportFromPathAsync(path);
+        }
+
+        // Importa por extensão: imagem (OCR), TXT, PDF (página a página, OCR), DOCX, EPUB e DAISY.
+        public async Task ImportFromPathAsync(string path)
+        {
+            bool wasEmpty = SessionPages.Count == 0;
+            int rotatedCount = 0;
+            try
+            {
+                IsProcessing = true;
+                StatusMessage = _translationService.GetString("Dashboard_Status_Importing");
+                switch (Path.GetExtension(path).ToLowerInvariant())
+                {
+                    case ".txt":
+                        AddTextPage(await File.ReadAllTextAsync(path));
+                        break;
+                    case ".docx":
+                        AddTextPage(await _docxService.ExtractTextAsync(path));
+                        break;
+                    case ".epub":
+                        foreach (var chapter in await _epubService.ExtractChaptersAsync(path))
+                            AddTextPage(chapter);
+                        break;
+                    case ".zip":
+                    case ".daisy":
+                        if (!await _daisyService.IsDaisyPathAsync(path)) throw new InvalidDataException(path);
+                        foreach (var chapter in await _daisyService.ExtractChaptersAsync(path))
+                            AddTextPage(chapter.Text);
+                        break;
+                    case ".pdf":
+                        int count = await _pdfService.GetPageCountAsync(path);
+                        for (int i = 0; i < count; i++)
+                        {
+                            string image = await _pdfService.RenderPageToImageAsync(path, i, Path.GetTempPath());
+                            if (await ProcessImportedImage(image, SessionPages.Count + 1, true) != 0) rotatedCount++;
+                        }
+                        break;
+                    default:
+                        if (await ProcessImportedImage(path, SessionPages.Count + 1, false) != 0) rotatedCount++;
+                        break;
+                }
+
+                // Fase C.17 — o título da leitura só é definido se ainda não existir.
+                if (string.IsNullOrEmpty(DocumentTitle))
+                    DocumentTitle = Path.GetFileNameWithoutExtension(path);
+                StatusMessage = "";
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Dashboard Import] Erro", ex);
+                StatusMessage = _translationService.GetString("Dashboard_Status_ImportError");
+                await _ttsService.SpeakAsync(_translationService.GetString("Dashboard_TTS_ImportError"), true);
+                return;
+            }
+            finally
+            {
+                IsProcessing = false;
+            }
+
+            await AnnounceAutoRotationAsync(rotatedCount);
+            await CheckAndAnnounceBlankDocumentAsync(false);
+            if (wasEmpty)
+            {
+                await TryAutoStartReadingAsync();
+            }
+        }
+
+        // OCR de uma página (IA quando ligada) para SessionPages; devolve a rotação aplicada em graus.
+        private async Task<int> ProcessImportedImage(string imagePath, int pageNumber, bool trustOrientation)
+        {
+            var structure = IsAiEnabled
+                ? PageNavigationStructure.FromPlainText(await _aiOcrService.RecognizeTextFromImageAsync(imagePath))
+                : await _ocrService.RecognizeStructuredTextAsync(imagePath, trustOrientation);
+            AddSessionPage(pageNumber, structure.FullText, imagePath, structure);
+            return structure.RotationAppliedDegrees;
+        }
+
+        private void AddTextPage(string text) =>
+            AddSessionPage(SessionPages.Count + 1, text, string.Empty, PlainTextStructureBuilder.Build(text));
+
+        // Acrescenta a página e refaz o texto completo, com o separador usado em RefreshBookmarkVisuals.
+        private void AddSessionPage(int pageNumber, string text, string imagePath, PageNavigationStructure structure)
+        {
+            SessionPages.Add(new DocumentPage { Id = Guid.NewGuid(), PageNumber = pageNumber, PageText = text, ImagePath = imagePath, NavigationStructure = structure });
+            RecognizedText = string.Concat(SessionPages.Select((p, i) => (i > 0 ? $"\n--- PÁGINA {p.PageNumber} ---\n{Environment.NewLine}" : "") + p.PageText));
+        }
+
+        private async Task AnnounceAutoRotationAsync(int rotatedCount)
+        {
+            if (rotatedCount <= 0) return;
+            await _ttsService.SpeakAsync(string.Format(_translationService.GetString("Dashboard_TTS_AutoRotated"), rotatedCount), true);
+        }
+
+        // Documento sem texto em nenhuma página: mostra e fala o aviso.
+        private async Task CheckAndAnnounceBlankDocumentAsync(bool fromScan)
+        {
+            IsLastDocumentBlank = SessionPages.Count > 0 && SessionPages.All(p => string.IsNullOrWhiteSpace(p.PageText));
+            if (!IsLastDocumentBlank) return;
+            await _ttsService.SpeakAsync(_translationService.GetString(fromScan ? "Scanner_TTS_BlankDocument" : "Dashboard_TTS_BlankDocument"), true);
+        }
+
+        // Arranque automático da leitura na primeira página, no modo ativo.
+        private async Task TryAutoStartReadingAsync()
+        {
+            if (!(ActiveProfile?.AutoStartTtsAfterScan ?? false) || !HasText) return;
+            await ResumeReadingFromStateAsync(new AddPageResumeState(IsLineReadingActive, 0, 0));
+        }
+
+        // Fala a chave inicial e repete o aviso a cada intervalo enquanto o trabalho decorre.
+        private async Task<T> RepeatTtsWhileAsync<T>(string ttsKey, string heartbeatKey, TimeSpan every, Func<Task<T>> work)
+        {
+            await _ttsService.SpeakAsync(_translationService.GetString(ttsKey), true);
+            var task = work();
+            while (await Task.WhenAny(task, Task.Delay(every)) != task)
+            {
+                await _ttsService.SpeakAsync(_translationService.GetString(heartbeatKey), true);
+            }
+            return await task;
+        }
+
+        private async Task PersistAiToggleAsync(bool enabled)
+        {
+            try
+            {
+                var settings = await _settingsService.LoadSettingsAsync();
+                settings.IsAiEnabled = enabled;
+                await _settingsService.SaveSettingsAsync(settings);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Dashboard IA] Erro ao guardar o estado da IA", ex);
+            }
+        }
+
+        // "PERFIL PADRÃO" → "PP".
+        private static string ToInitials(string? name) =>
+            string.Concat((name ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(w => char.ToUpperInvariant(w[0])));
+
+        // Ferramentas de foco do perfil ativo (linha guia como nas Definições: IsReferenceLineEnabled).
+        private void UpdateFocusProperties()
+        {
+            if (ActiveProfile == null) return;
+            FocusCurtainMode = ActiveProfile.FocusCurtainMode;
+            FocusCurtainMaskStart = ActiveProfile.FocusCurtainMaskStart;
+            FocusCurtainMaskEnd = ActiveProfile.FocusCurtainMaskEnd;
+            FocusCurtainOpacity = ActiveProfile.FocusCurtainOpacity;
+            IsGuideLineVisible = ActiveProfile.IsReferenceLineEnabled;
+            GuideLineMode = ActiveProfile.GuideLineMode;
+            GuideLineThickness = ActiveProfile.GuideLineThickness;
+            GuideLineVerticalPosition = ActiveProfile.GuideLineVerticalPosition;
+            GuideLineColor = ActiveProfile.GuideLineColor;
         }
     }
 }

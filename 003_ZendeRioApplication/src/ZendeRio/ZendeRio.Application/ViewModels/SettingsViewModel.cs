@@ -238,12 +238,12 @@ namespace ZendeRio.Application.ViewModels
         public List<NavigationUnit> AvailableNavigationUnits { get; } = Enum.GetValues(typeof(NavigationUnit)).Cast<NavigationUnit>().ToList();
         public List<BrailleLanguageOption> AvailableBrailleLanguages { get; } = new()
         {
-            new() { Label = "Português (Portugal)",   Value = BrailleLanguage.PortugueseEuropean },
-            new() { Label = "Português (Brasil)",     Value = BrailleLanguage.PortugueseBrazilian },
-            new() { Label = "Espanhol",               Value = BrailleLanguage.Spanish },
-            new() { Label = "Francês",                Value = BrailleLanguage.French },
-            new() { Label = "Inglês (Reino Unido)",   Value = BrailleLanguage.EnglishUsBaseline },
-            new() { Label = "Italiano",               Value = BrailleLanguage.Italian }
+            new() { Label = "Português (Portugal)",   Value = BrailleLanguage.PT },
+            new() { Label = "Português (Brasil)",     Value = BrailleLanguage.BR },
+            new() { Label = "Espanhol",               Value = BrailleLanguage.ES },
+            new() { Label = "Francês",                Value = BrailleLanguage.FR },
+            new() { Label = "Inglês (Reino Unido)",   Value = BrailleLanguage.UK },
+            new() { Label = "Italiano",               Value = BrailleLanguage.IT }
         };
         public List<BrailleDotModeOption> AvailableBrailleDotModes { get; } = new()
         {
@@ -348,11 +348,11 @@ namespace ZendeRio.Application.ViewModels
                 {
                     VoiceDetail? selectedVoice = null;
 
-                    if (activeProfile.Type == ProfileType.Dyslexia)
+                    if (activeProfile.Type == ProfileType.Dislexia)
                     {
                         selectedVoice = AvailableVoices.FirstOrDefault(v => v.Gender.Contains("Male", StringComparison.OrdinalIgnoreCase) || v.DisplayName.Contains("Daniel", StringComparison.OrdinalIgnoreCase));
                     }
-                    else if (activeProfile.Type == ProfileType.ComputerUser)
+                    else if (activeProfile.Type == ProfileType.ImagemReal)
                     {
                         selectedVoice = AvailableVoices.FirstOrDefault(v => v.Gender.Contains("Female", StringComparison.OrdinalIgnoreCase) || v.DisplayName.Contains("Maria", StringComparison.OrdinalIgnoreCase) || v.DisplayName.Contains("Heloisa", StringComparison.OrdinalIgnoreCase));
                     }
@@ -950,7 +950,7 @@ namespace ZendeRio.Application.ViewModels
         [RelayCommand]
         public async Task StartCreateProfileWithDetailsAsync(string name)
         {
-            DraftProfile = UserProfile.FromSettings(Settings, name, ProfileType.Custom);
+            DraftProfile = UserProfile.FromSettings(Settings, name, ProfileType.Customizado);
             DraftProfile.FocusCurtainOpacity = 1.0;
             DraftProfile.AutoStartTtsAfterScan = true;
 

@@ -713,12 +713,12 @@ namespace ZendeRio.Application.ViewModels
 
             switch (unit)
             {
-                case NavigationUnit.Word:
+                case NavigationUnit.Palavra:
                     foreach (Match wm in Regex.Matches(pageText, @"\S+"))
                         bounds.Add((wm.Index, wm.Index + wm.Length));
                     break;
 
-                case NavigationUnit.Sentence:
+                case NavigationUnit.Frase:
                     foreach (Match sm in Regex.Matches(pageText, @"[^.!?]+[.!?]*"))
                     {
                         if (!string.IsNullOrWhiteSpace(sm.Value))
@@ -726,7 +726,7 @@ namespace ZendeRio.Application.ViewModels
                     }
                     break;
 
-                case NavigationUnit.Paragraph:
+                case NavigationUnit.Paragrafo:
                 {
                     int paraStart = 0;
                     var nlMatches = Regex.Matches(pageText, @"\n{2,}");
@@ -749,12 +749,176 @@ namespace ZendeRio.Application.ViewModels
                     break;
                 }
 
-                case NavigationUnit.Page:
+                case NavigationUnit.Pagina:
                     bounds.Add((0, pageText.Length));
                     break;
             }
 
             return bounds;
+        }
+
+        // Palavra falada → destaque no texto (word segments) e na imagem (caixas do OCR).
+        // Os índices do TTS já vêm na posição da página (indexOffset do SpeakAsync).
+        private void OnTtsWordReached(object? sender, WordBoundaryEventArgs e)
+        {
+            _lastSpokenWordStart = e.StartIndex;
+            _lastSpokenWordLength = e.Length;
+            _navCursor = e.StartIndex;
+
+            _dispatcherService.RunOnUIThread(() =>
+            {
+                HighlightWordStart = e.StartIndex;
+                HighlightWordLength = e.Length;
+
+                int index = -1;
+                for (int i = 0; i < WordSegments.Count && index < 0; i++)
+                {
+                    var seg = WordSegments[i];
+                    if (e.StartIndex >= seg.StartIndex && e.StartIndex < seg.StartIndex + Math.Max(1, seg.Length)) index = i;
+                }
+                if (index != ActiveWordIndex)
+                {
+                    if (ActiveWordIndex >= 0 && ActiveWordIndex < WordSegments.Count) WordSegments[ActiveWordIndex].IsActive = false;
+                    if (index >= 0) WordSegments[index].IsActive = true;
+                    ActiveWordIndex = index;
+                }
+
+                var box = _imageWordBoxes.FirstOrDefault(b => b.pageIndex == CurrentPageIndex && b.globalStartIndex == e.StartIndex);
+                HasImageHighlight = !box.wordBox.IsEmpty;
+                if (HasImageHighlight) CurrentImageHighlightBox = box.wordBox;
+            });
+        }
+
+        // Fim de uma fala: segue a playlist de repetição, o bloco seguinte ou a página seguinte.
+        // Depois de uma unidade de navegação a fala fica presa (retoma com TogglePlayPause).
+        private async void OnTtsSpeechCompleted(object? sender, EventArgs e)
+        {
+            if (Interlocked.Exchange(ref _isChunkChaining, 1) == 1) return;
+            try
+            {
+                if (_sentencePlaylist != null)
+                {
+                    if (await SpeakNextSentenceInPlaylistAsync()) return;
+                    _isPageTransitionPending = true;
+                }
+
+                if (_isUnitSpeechActive || !_isContinuousReadingActive) return;
+
+                if (_isPageTransitionPending)
+                {
+                    _isPageTransitionPending = false;
+                    if (_continuousReadingPageIndex >= SessionPages.Count - 1)
+                    {
+                        _isContinuousReadingActive = false;
+                        return;
+                    }
+
+                    _continuousReadingPageIndex++;
+                    _currentSynthesisOffset = 0;
+                    CurrentPageIndex = _continuousReadingPageIndex;
+                    if (IsTextRepetitionEffective())
+                    {
+                        await StartSentencePlaylistAsync(0);
+                        return;
+                    }
+                }
+
+                if (IsLineReadingActive)
+                    await SpeakNextChunkAsync();
+                else
+                    await SpeakNextNormalChunkAsync();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[TTS] Falha a encadear a leitura.", ex);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _isChunkChaining, 0);
+            }
+        }
+
+        // Caixas das palavras (OCR) da página, para o destaque no modo imagem.
+        private void PrepareImageWordBoxes(int pageIndex)
+        {
+            _imageWordBoxes.Clear();
+            if (pageIndex < 0 || pageIndex >= SessionPages.Count) return;
+
+            foreach (var b in WordBoxPersistence.Extract(SessionPages[pageIndex].NavigationStructure))
+                _imageWordBoxes.Add((pageIndex, b.S, new WordBox(b.X, b.Y, b.W, b.H)));
+        }
+
+        // Fase C.13 — uma WordSegment por palavra da página, com as cores do perfil.
+        private void PrepareWordSegments(string pageText, int pageIndex)
+        {
+            WordSegments.Clear();
+            foreach (Match m in Regex.Matches(pageText, @"\S+"))
+            {
+                var segment = new WordSegment(m.Value, m.Index, m.Length, pageIndex);
+                segment.SetStyle(CurrentTextColor, HighlightBackgroundColor, HighlightForegroundColor, IsWordHighlightEnabled);
+                WordSegments.Add(segment);
+            }
+            ApplyBookmarksToWordSegments();
+        }
+
+        // Leitura por linha (teleprompter) a partir de um offset da página atual.
+        private async Task StartLineReadingFromOffsetAsync(int offset)
+        {
+            if (CurrentPageIndex < 0 || CurrentPageIndex >= SessionPages.Count) return;
+
+            _continuousReadingPageIndex = CurrentPageIndex;
+            _isContinuousReadingActive = true;
+            _lastSpokenWordStart = offset;
+            _currentSynthesisOffset = offset;
+            await SpeakNextChunkAsync();
+        }
+
+        private bool IsTextRepetitionEffective() => ActiveProfile is { IsTextRepetitionEnabled: true, TextRepetitionCount: > 1 };
+
+        // Fala o bloco seguinte (até MaxCharsPerSynthesis, sem partir palavras) da página em
+        // leitura contínua; o último bloco da página deixa a transição de página pendente.
+        private async Task SpeakNextNormalChunkAsync()
+        {
+            if (!_isContinuousReadingActive) return;
+            if (_continuousReadingPageIndex < 0 || _continuousReadingPageIndex >= SessionPages.Count) return;
+
+            string pageText = SessionPages[_continuousReadingPageIndex].PageText ?? string.Empty;
+            int start = Math.Clamp(_currentSynthesisOffset, 0, pageText.Length);
+            int end = Math.Min(pageText.Length, start + MaxCharsPerSynthesis);
+            if (end < pageText.Length)
+            {
+                int space = pageText.LastIndexOfAny(new[] { ' ', '\n' }, end - 1, end - start);
+                if (space > start) end = space + 1;
+                if (string.IsNullOrWhiteSpace(pageText.Substring(end))) end = pageText.Length;
+            }
+
+            _currentSynthesisOffset = end;
+            _isPageTransitionPending = end >= pageText.Length;
+            await _ttsService.SpeakAsync(pageText.Substring(start, end - start), false, null, start);
+        }
+
+        // Modo linha: o mesmo encadeamento, com os word segments da página a acompanhar.
+        private async Task SpeakNextChunkAsync()
+        {
+            if (_continuousReadingPageIndex < 0 || _continuousReadingPageIndex >= SessionPages.Count) return;
+
+            if (WordSegments.Count == 0 || WordSegments[0].PageIndex != _continuousReadingPageIndex)
+                PrepareWordSegments(SessionPages[_continuousReadingPageIndex].PageText ?? string.Empty, _continuousReadingPageIndex);
+            await SpeakNextNormalChunkAsync();
+        }
+
+        private List<SentenceEntry> BuildSentencePlaylistForPage(string pageText)
+        {
+            int times = Math.Max(1, ActiveProfile?.TextRepetitionCount ?? 1);
+            return BuildUnitBoundaries(pageText, NavigationUnit.Frase)
+                .Select(b => new SentenceEntry(pageText.Substring(b.Start, b.End - b.Start), b.Start, times))
+                .ToList();
+        }
+
+        private string GetRepetitionGuideWord()
+        {
+            string? word = ActiveProfile?.TextRepetitionGuideWord;
+            return string.IsNullOrWhiteSpace(word) ? UserSettings.DefaultTextRepetitionGuideWord : word;
         }
     }
 }
