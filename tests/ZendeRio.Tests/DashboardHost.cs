@@ -1,0 +1,102 @@
+using System.Reflection;
+using System.Text.RegularExpressions;
+using ZendeRio.Application.ViewModels;
+using ZendeRio.Core.Interfaces;
+using ZendeRio.Core.Models;
+
+namespace ZendeRio.Tests;
+
+/// <summary>
+/// Duplos dos serviços do anfitrião Windows (voz, despacho para a UI, recursos de texto) e o painel
+/// montado com eles. Os serviços que o caminho testado não usa são <see cref="Unused{T}"/>: eventos
+/// aceites, propriedades com o valor por omissão, qualquer chamada falha o teste.
+/// </summary>
+internal sealed class TtsDouble : ITtsService
+{
+    public List<(string Text, bool IsPriority, int Offset)> Spoken { get; } = new();
+    public List<(string Text, int Offset)> Readings => Spoken.Where(s => !s.IsPriority).Select(s => (s.Text, s.Offset)).ToList();
+
+    public Task SpeakAsync(string text, bool isPriority = false, string? voiceId = null, int indexOffset = 0)
+    {
+        Spoken.Add((text, isPriority, indexOffset));
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Toca a última leitura como o WindowsTtsService: WordReached por palavra (posição + indexOffset), depois SpeechCompleted.</summary>
+    public void PlayLastReading()
+    {
+        var (text, offset) = Readings[^1];
+        foreach (Match m in Regex.Matches(text, @"\S+"))
+            WordReached?.Invoke(this, new WordBoundaryEventArgs { Text = m.Value, StartIndex = offset + m.Index, Length = m.Length });
+        SpeechCompleted?.Invoke(this, EventArgs.Empty);
+    }
+
+    public event EventHandler<WordBoundaryEventArgs>? WordReached;
+    public event EventHandler<TtsSpeechStartedEventArgs>? SpeechStarted { add { } remove { } }
+    public event EventHandler? SpeechCompleted;
+    public event EventHandler<TtsAnnouncementEventArgs>? AnnouncementStarted { add { } remove { } }
+    public bool IsAudioEnabled { get; set; } = true;
+    public bool IsReadingLoaded => false;
+    public void Initialize(object mediaElement) { }
+    public void TogglePause() { }
+    public void Stop() { }
+    public void Forward(TimeSpan amount) { }
+    public void Rewind(TimeSpan amount) { }
+    public void Restart() { }
+    public void SetVolume(double volume) { }
+    public void SetRate(double rate) { }
+    public Task SaveAudioToFileAsync(string text, string filePath) => throw new NotSupportedException();
+    public void SetVoice(string voiceId) { }
+    public void SetMenuVoice(string voiceId) { }
+    public string GetCurrentVoiceId() => string.Empty;
+    public Task<IEnumerable<VoiceDetail>> GetAvailableVoicesAsync() => throw new NotSupportedException();
+    public void SyncTeleprompter(string text) { }
+    public Task PlayAudioFileAsync(string filePath) => throw new NotSupportedException();
+}
+
+internal sealed class UiThreadDouble : IDispatcherService, ITranslationService
+{
+    public void RunOnUIThread(Action action) => action();
+    public void ExitApp() { }
+    public string GetString(string key) => key;
+}
+
+public class Unused<T> : DispatchProxy where T : class
+{
+    public static T Create() => DispatchProxy.Create<T, Unused<T>>();
+
+    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    {
+        if (method!.Name.StartsWith("add_") || method.Name.StartsWith("remove_")) return null;
+        if (method.Name.StartsWith("get_")) return method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+        throw new NotSupportedException($"{typeof(T).Name}.{method.Name} não devia ser chamado neste teste");
+    }
+}
+
+internal sealed class DashboardHost
+{
+    public TtsDouble Tts { get; } = new();
+    public MainDashboardViewModel ViewModel { get; }
+
+    public DashboardHost(UserProfile profile)
+    {
+        var ui = new UiThreadDouble();
+        ViewModel = new MainDashboardViewModel(
+            Unused<IProfileService>.Create(), Unused<INavigationService>.Create(), Tts,
+            Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
+            Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
+            Unused<IPdfService>.Create(), Unused<IDocxService>.Create(), Unused<IEpubService>.Create(),
+            Unused<IDaisyService>.Create(), Unused<IPrinterService>.Create(), ui,
+            Unused<ILoggerService>.Create(), ui, Unused<IBookmarkService>.Create(), Unused<IBookmarkSoundService>.Create());
+        ViewModel.ActiveProfile = profile;
+    }
+
+    /// <summary>Importa um TXT com este texto pelo caminho de importação do painel.</summary>
+    public async Task ImportTextAsync(string text)
+    {
+        string path = Path.Combine(Path.GetTempPath(), $"zenderio_{Guid.NewGuid():N}.txt");
+        await File.WriteAllTextAsync(path, text);
+        try { await ViewModel.ImportFromPathAsync(path); }
+        finally { File.Delete(path); }
+    }
+}
