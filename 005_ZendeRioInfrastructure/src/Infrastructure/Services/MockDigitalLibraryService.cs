@@ -78,7 +78,7 @@ public sealed class MockDigitalLibraryService : IDigitalLibraryService
             await Task.Delay(150, ct).ConfigureAwait(false);
             progress.Report(i / 10.0);
         }
-        return @"C:\Temp\ZendeRio\mock_" + book.ExternalId + "." + (format == BookFormat.Zip ? "zip" : "epub");
+        return @"C:\Temp\ZendeRio\mock_" + book.ExternalId + "." + (format == BookFormat.Daisy ? "zip" : "epub");
     }
 
     private static bool MatchesQuery(LibraryBook b, SearchField field, string query)
@@ -90,7 +90,7 @@ public sealed class MockDigitalLibraryService : IDigitalLibraryService
             SearchField.Title => b.Title.Contains(q, StringComparison.OrdinalIgnoreCase),
             SearchField.Author => b.Author.Contains(q, StringComparison.OrdinalIgnoreCase),
             SearchField.Isbn => (b.Isbn ?? string.Empty).Contains(q, StringComparison.OrdinalIgnoreCase),
-            SearchField.Description => (b.Description ?? string.Empty).Contains(q, StringComparison.OrdinalIgnoreCase),
+            SearchField.Keyword => (b.Description ?? string.Empty).Contains(q, StringComparison.OrdinalIgnoreCase),
             _ => true
         };
     }
@@ -99,7 +99,7 @@ public sealed class MockDigitalLibraryService : IDigitalLibraryService
     {
         var zipAndEpub = new Dictionary<BookFormat, Uri>
         {
-            [BookFormat.Zip] = new Uri("https://example.com/mock.zip"),
+            [BookFormat.Daisy] = new Uri("https://example.com/mock.zip"),
             [BookFormat.Epub] = new Uri("https://example.com/mock.epub"),
         };
         var epubOnly = new Dictionary<BookFormat, Uri>
@@ -108,7 +108,7 @@ public sealed class MockDigitalLibraryService : IDigitalLibraryService
         };
         var zipOnly = new Dictionary<BookFormat, Uri>
         {
-            [BookFormat.Zip] = new Uri("https://example.com/mock.zip"),
+            [BookFormat.Daisy] = new Uri("https://example.com/mock.zip"),
         };
 
         return new List<LibraryBook>

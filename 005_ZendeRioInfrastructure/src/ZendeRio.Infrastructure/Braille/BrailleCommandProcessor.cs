@@ -14,9 +14,9 @@ public class BrailleCommandProcessor
 
     public void ProcessInput(BrailleInputEventArgs e)
     {
-        if (e.Key == BrailleKey.RoutingTouch)
+        if (e.Key == BrailleKey.CursorRouter)
         {
-            CommandExecuted?.Invoke(this, BrailleCommand.RouteCursor);
+            CommandExecuted?.Invoke(this, BrailleCommand.ActivateRouting);
             return;
         }
 
@@ -103,7 +103,7 @@ public class BrailleCommandProcessor
         return mask switch
         {
             5 => BrailleCommand.ReadCurrentLine,          // 1-3
-            3 => BrailleCommand.StopReading,              // 1-2
+            3 => BrailleCommand.StopRead,                 // 1-2
             19 => BrailleCommand.Fingerprint,             // 1-2-5
             30 => BrailleCommand.TimeRemaining,           // 2-3-4-5
             7 => BrailleCommand.SetBookmark,              // 1-2-3
@@ -112,7 +112,7 @@ public class BrailleCommandProcessor
             28 => BrailleCommand.GoToPage,                // 3-4-5
             35 => BrailleCommand.OpenHistory,             // 1-2-6
             29 => BrailleCommand.GoToPercentage,          // 1-3-4-5
-            14 => BrailleCommand.ToggleHighContrast,      // 2-3-4
+            14 => BrailleCommand.CycleContrast,           // 2-3-4
             25 => BrailleCommand.ToggleInvertColors,      // 1-4-5
             1 => BrailleCommand.ToggleAudiobookMode,      // 1
             11 => BrailleCommand.CopyText,                // 1-2-4
@@ -120,7 +120,7 @@ public class BrailleCommandProcessor
             37 => BrailleCommand.ShowClockAndContext,      // 1-3-6
             10 => BrailleCommand.ToggleBidirectionalLight,// 2-4
             73 => BrailleCommand.SystemReset,             // 1-4-7
-            39 => BrailleCommand.HelpAssistant,           // 1-2-3-6
+            39 => BrailleCommand.Help,                    // 1-2-3-6
             22 => BrailleCommand.QuickSaveToBookmark,     // 2-3-5
             75 => BrailleCommand.ToggleExitWithoutSaving, // 1-2-4-7
             _ => BrailleCommand.None
@@ -129,15 +129,15 @@ public class BrailleCommandProcessor
 
     private BrailleCommand MapSingleKeyToCommand(List<BrailleKey> keys)
     {
-        if (keys.Contains(BrailleKey.PrevNavigation))
-            return BrailleCommand.PreviousChunk;
-        if (keys.Contains(BrailleKey.NextNavigation))
-            return BrailleCommand.NextChunk;
+        if (keys.Contains(BrailleKey.PanLeft))
+            return BrailleCommand.PreviousTextUnit;
+        if (keys.Contains(BrailleKey.PanRight))
+            return BrailleCommand.NextTextUnit;
 
         if (keys.Contains(BrailleKey.LeftTouch))
-            return BrailleCommand.PreviousChunk;
+            return BrailleCommand.PreviousTextUnit;
         if (keys.Contains(BrailleKey.RightTouch))
-            return BrailleCommand.NextChunk;
+            return BrailleCommand.NextTextUnit;
 
         if (keys.Contains(BrailleKey.Panel0)) // Touch 0 (Up)
             return BrailleCommand.PreviousPage;

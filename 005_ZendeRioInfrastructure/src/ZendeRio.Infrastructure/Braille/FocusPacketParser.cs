@@ -197,10 +197,10 @@ public static class FocusPacketParser
         if ((a1 & 0x40) != 0) keys.Add(BrailleKey.Dot7);
         if ((a1 & 0x80) != 0) keys.Add(BrailleKey.Dot8);
 
-        if ((a3 & 0x04) != 0) keys.Add(BrailleKey.CellDown);
-        if ((a3 & 0x08) != 0) keys.Add(BrailleKey.CellUp);
-        if ((a3 & 0x10) != 0) keys.Add(BrailleKey.SwitchLeft);
-        if ((a3 & 0x20) != 0) keys.Add(BrailleKey.SwitchRight);
+        if ((a3 & 0x04) != 0) keys.Add(BrailleKey.RockerDown);
+        if ((a3 & 0x08) != 0) keys.Add(BrailleKey.RockerUp);
+        if ((a3 & 0x10) != 0) keys.Add(BrailleKey.SelectorLeft);
+        if ((a3 & 0x20) != 0) keys.Add(BrailleKey.SelectorRight);
         if ((a3 & 0x80) != 0) keys.Add(BrailleKey.SwitchDown);
 
         if ((a4 & 0x01) != 0) keys.Add(BrailleKey.EnterLeft);

@@ -22,4 +22,15 @@ public enum BrailleKey
     LeftShift = 17,
     RightShift = 18,
     CursorRouter = 19,
+    // Teclas da Focus sem equivalente acima (FocusPacketParser, BrailleCommandProcessor).
+    SwitchDown = 20,
+    EnterLeft = 21,
+    EnterRight = 22,
+    Wheel = 23,
+    LeftTouch = 24,
+    RightTouch = 25,
+    Panel0 = 26,
+    Panel5 = 27,
+    Panel6 = 28,
+    Panel7 = 29,
 }

@@ -361,7 +361,7 @@ namespace ZendeRio.Infrastructure.Services
                     return false;
                 }
 
-                if (info.Transport == BraillePrinterTransport.Local)
+                if (info.Transport == BraillePrinterTransport.Usb)
                 {
                     // Para impressoras locais, usamos o estado offline obtido via WMI
                     return !info.IsOffline;
@@ -578,7 +578,7 @@ namespace ZendeRio.Infrastructure.Services
         {
             var printers = (await QueryPrintersAsync())
                 .Where(p => p.DriverName.Contains("Index", StringComparison.OrdinalIgnoreCase) || p.Name.Contains("Everest", StringComparison.OrdinalIgnoreCase))
-                .OrderBy(p => p.Transport == BraillePrinterTransport.Local ? 0 : p.Transport == BraillePrinterTransport.Network ? 1 : 2)
+                .OrderBy(p => p.Transport == BraillePrinterTransport.Usb ? 0 : p.Transport == BraillePrinterTransport.Network ? 1 : 2)
                 .ThenBy(p => p.IsOffline ? 1 : 0)
                 .ThenBy(p => p.Name)
                 .ToList();
@@ -789,7 +789,7 @@ namespace ZendeRio.Infrastructure.Services
                 || portName.StartsWith("LPT", StringComparison.OrdinalIgnoreCase)
                 || portName.StartsWith("COM", StringComparison.OrdinalIgnoreCase))
             {
-                return BraillePrinterTransport.Local;
+                return BraillePrinterTransport.Usb;
             }
 
             // Porta TCP/IP standard (IP_x.x.x.x) ou Printer Port WSD (http://IP:5357/...) — ambas via rede.

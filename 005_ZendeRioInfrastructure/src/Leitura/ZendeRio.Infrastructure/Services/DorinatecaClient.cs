@@ -38,3 +38,28 @@ internal sealed class DorinatecaBookDto
     [JsonPropertyName("html5")] public DorinatecaFileDto? Html5 { get; set; }
     [JsonPropertyName("braille")] public DorinatecaFileDto? Braille { get; set; }
 }
+
+/// <summary>
+/// Ficheiro de um formato do livro. <c>url</c> é o endpoint da Download API
+/// (POST + polling), não o ficheiro em si; tamanho em KB.
+/// </summary>
+internal sealed class DorinatecaFileDto
+{
+    [JsonPropertyName("url")] public string? Url { get; set; }
+    [JsonPropertyName("ext")] public string? Ext { get; set; }
+    [JsonPropertyName("size")] public double? Size { get; set; }
+}
+
+/// <summary>Resposta da pesquisa: { "numFound": n, "docs": [ ... ] }.</summary>
+internal sealed class DorinatecaSearchResponse
+{
+    [JsonPropertyName("numFound")] public int NumFound { get; set; }
+    [JsonPropertyName("docs")] public List<DorinatecaBookDto>? Docs { get; set; }
+}
+
+/// <summary>Resposta da Download API: status "processing" ou "ready" (com o url S3 final).</summary>
+internal sealed class DorinatecaDownloadResponse
+{
+    [JsonPropertyName("status")] public string? Status { get; set; }
+    [JsonPropertyName("url")] public string? Url { get; set; }
+}

@@ -11,23 +11,23 @@ public static class BrailleTableCatalog
 {
     private static readonly Dictionary<(BrailleLanguage, BrailleDotMode), string> Map = new()
     {
-        [(BrailleLanguage.Portuguese, BrailleDotMode.G1)] = "pt-pt-g1.utb",
-        [(BrailleLanguage.Portuguese, BrailleDotMode.Comp8)] = "pt-pt-comp8.ctb",
+        [(BrailleLanguage.PT, BrailleDotMode.SixDot)] = "pt-pt-g1.utb",
+        [(BrailleLanguage.PT, BrailleDotMode.EightDot)] = "pt-pt-comp8.ctb",
 
-        [(BrailleLanguage.PortugueseBrazil, BrailleDotMode.G1)] = "pt-pt-g1.utb",
-        [(BrailleLanguage.PortugueseBrazil, BrailleDotMode.Comp8)] = "pt-pt-comp8.ctb",
+        [(BrailleLanguage.BR, BrailleDotMode.SixDot)] = "pt-pt-g1.utb",
+        [(BrailleLanguage.BR, BrailleDotMode.EightDot)] = "pt-pt-comp8.ctb",
 
-        [(BrailleLanguage.Spanish, BrailleDotMode.G1)] = "es-g1.ctb",
-        [(BrailleLanguage.Spanish, BrailleDotMode.Comp8)] = "Es-Es-G0.utb",
+        [(BrailleLanguage.ES, BrailleDotMode.SixDot)] = "es-g1.ctb",
+        [(BrailleLanguage.ES, BrailleDotMode.EightDot)] = "Es-Es-G0.utb",
 
-        [(BrailleLanguage.French, BrailleDotMode.G1)] = "fr-bfu-comp6.utb",
-        [(BrailleLanguage.French, BrailleDotMode.Comp8)] = "fr-bfu-comp8.utb",
+        [(BrailleLanguage.FR, BrailleDotMode.SixDot)] = "fr-bfu-comp6.utb",
+        [(BrailleLanguage.FR, BrailleDotMode.EightDot)] = "fr-bfu-comp8.utb",
 
-        [(BrailleLanguage.English, BrailleDotMode.G1)] = "en-gb-g1.utb",
-        [(BrailleLanguage.English, BrailleDotMode.Comp8)] = "en-gb-comp8.ctb",
+        [(BrailleLanguage.UK, BrailleDotMode.SixDot)] = "en-gb-g1.utb",
+        [(BrailleLanguage.UK, BrailleDotMode.EightDot)] = "en-gb-comp8.ctb",
 
-        [(BrailleLanguage.Italian, BrailleDotMode.G1)] = "it-it-comp6.utb",
-        [(BrailleLanguage.Italian, BrailleDotMode.Comp8)] = "it-it-comp8.utb"
+        [(BrailleLanguage.IT, BrailleDotMode.SixDot)] = "it-it-comp6.utb",
+        [(BrailleLanguage.IT, BrailleDotMode.EightDot)] = "it-it-comp8.utb"
     };
 
     public static string GetTableFile(BrailleLanguage language, BrailleDotMode dotMode)

@@ -365,7 +365,7 @@ namespace ZendeRio.Infrastructure.Braille
                                 null,
                                 null);
                         },
-                        remainder: out var leftover);
+                        leftover: out var leftover);
 
                     if (leftover.Length > 0) accum.Write(leftover, 0, leftover.Length);
                 }
