@@ -26,7 +26,8 @@ namespace ZendeRio.Infrastructure.Persistence
             try
             {
                 // Descobre onde guardar o ficheiro em modo WinUI/MSIX
-                string localFolder = ApplicationData.Current.LocalFolder.Path;
+                // Pasta da app (empacotada) ou LocalApplicationData/ZendeRio, como os registos (LogContext)
+                string localFolder = Path.GetDirectoryName(ZendeRio.Core.Diagnostics.LogContext.ResolveLogsFolder())!;
                 string dbPath = Path.Combine(localFolder, DbFileName);
                 string connectionString = $"Data Source={dbPath}";
 

@@ -1,0 +1,59 @@
+using ZendeRio.Core.Interfaces;
+using ZendeRio.Core.Models;
+using ZendeRio.Infrastructure.Persistence;
+using ZendeRio.Infrastructure.Services;
+
+namespace ZendeRio.Tests;
+
+/// <summary>Logger de teste: guarda as linhas em memória.</summary>
+internal sealed class MemoryLogger : ILoggerService
+{
+    public List<string> Lines { get; } = new();
+    public void Log(string message) => Lines.Add(message);
+    public void LogDebug(string message) => Lines.Add(message);
+    public void LogWarning(string message) => Lines.Add(message);
+    public void LogError(string message, Exception? ex = null) => Lines.Add(message + " " + ex?.Message);
+    public void LogFatal(string message, Exception? ex = null) => Lines.Add(message + " " + ex?.Message);
+    public void Flush() { }
+    public string GetLogPath() => string.Empty;
+}
+
+public class ProfileServiceTests
+{
+    private static readonly MemoryLogger Log = new();
+    private static readonly SqlitePersistenceService Db = new(Log);
+
+    /// <summary>Como a app ao arrancar: um serviço novo sobre a mesma base.</summary>
+    private static ProfileService NewService() => new(Db, new SettingsService(Db, Log), Log);
+
+    [Fact]
+    public async Task A_custom_profile_is_saved_listed_activated_applied_and_deleted()
+    {
+        var profiles = NewService();
+        var mine = new UserProfile { Name = "Teste " + Guid.NewGuid().ToString("N"), ReadingFontSize = 41 };
+
+        await profiles.SaveProfileAsync(mine);
+        Assert.NotEqual(0, mine.Id);
+        var listed = (await profiles.GetProfilesAsync()).ToList();
+        Assert.Contains(listed, p => p.Id == mine.Id && p.Name == mine.Name && !p.IsFactoryPreset);
+        Assert.Equal(ProfilePresets.GetAllFactoryPresets().Select(p => p.Id), listed.Where(p => p.IsFactoryPreset).Select(p => p.Id));
+
+        await profiles.SetActiveProfileAsync(mine);
+        Assert.Equal(41, (await new SettingsService(Db, Log).LoadSettingsAsync()).ReadingFontSize);
+        Assert.Equal(mine.Name, (await NewService().GetActiveProfileAsync())?.Name);
+
+        await profiles.DeleteProfileAsync(mine.Id);
+        Assert.DoesNotContain(await profiles.GetProfilesAsync(), p => p.Id == mine.Id);
+        Assert.Null(await NewService().GetActiveProfileAsync());
+    }
+
+    [Fact]
+    public async Task An_active_factory_preset_is_found_again_after_restart()
+    {
+        var preset = ProfilePresets.GetPreset(Core.Enums.ProfileType.Cegueira);
+        await NewService().SetActiveProfileAsync(preset);
+
+        var active = await NewService().GetActiveProfileAsync();
+        Assert.Equal((preset.Id, preset.Name, true), (active?.Id, active?.Name, active?.IsFactoryPreset));
+    }
+}
