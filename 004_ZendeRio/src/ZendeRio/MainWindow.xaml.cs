@@ -119,7 +119,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             _scannerEventService.ButtonPressed += (s, button) =>
             {
-                if (button == ScannerButton.Import)
+                if (button == ScannerButton.Button1_ScanAndRead)
                 {
                     DispatcherQueue.TryEnqueue(() =>
                     {
@@ -128,19 +128,19 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                         this.Activate();
                     });
                 }
-                else if (button == ScannerButton.Pause)
+                else if (button == ScannerButton.Button2_PausePlay)
                 {
                     DispatcherQueue.TryEnqueue(() => _ttsService.TogglePause());
                 }
-                else if (button == ScannerButton.Save)
+                else if (button == ScannerButton.Button3_Save)
                 {
                     DispatcherQueue.TryEnqueue(() => HandleHardwareSaveFromDashboard());
                 }
-                else if (button == ScannerButton.ScanOne)
+                else if (button == ScannerButton.Button4_Print)
                 {
                     DispatcherQueue.TryEnqueue(() => HandleHardwareImportFromDashboard());
                 }
-                else if (button == ScannerButton.PrintBraille)
+                else if (button == ScannerButton.Button5_Custom)
                 {
                     DispatcherQueue.TryEnqueue(() => HandleHardwarePrintBrailleFromDashboard());
                 }
