@@ -21,6 +21,8 @@ public static class BrailleLog
                 string dir;
                 try
                 {
+                    // Fora do Windows o WinRT não existe (e o finalizador do módulo WinRT derruba o processo).
+                    if (!OperatingSystem.IsWindows()) throw new PlatformNotSupportedException();
                     dir = System.IO.Path.Combine(
                         global::Windows.Storage.ApplicationData.Current.LocalFolder.Path, "Logs");
                 }

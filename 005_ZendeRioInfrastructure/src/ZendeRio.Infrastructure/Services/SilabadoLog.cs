@@ -36,6 +36,8 @@ namespace ZendeRio.Infrastructure.Services
                     string folder;
                     try
                     {
+                        // Fora do Windows o WinRT não existe (e o finalizador do módulo WinRT derruba o processo).
+                        if (!OperatingSystem.IsWindows()) throw new PlatformNotSupportedException();
                         folder = System.IO.Path.Combine(ApplicationData.Current.LocalFolder.Path, "Logs");
                     }
                     catch

@@ -30,6 +30,8 @@ public static class LogContext
         string folder;
         try
         {
+            // Fora do Windows o WinRT não existe (e o finalizador do módulo WinRT derruba o processo).
+            if (!OperatingSystem.IsWindows()) throw new PlatformNotSupportedException();
             folder = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Logs");
         }
         catch
