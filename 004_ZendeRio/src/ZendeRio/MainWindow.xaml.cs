@@ -687,19 +687,19 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         // Com várias páginas no display, Esquerda/Direita paginam (e pausam a leitura).
         if (_brailleDisplayController != null && _brailleDisplayController.HasMultiplePages)
         {
-            if (e.Key == BrailleKey.Left || e.Key == BrailleKey.Right
-                || (e.Chords != null && (Array.IndexOf(e.Chords, BrailleKey.Left) >= 0
-                                         || Array.IndexOf(e.Chords, BrailleKey.Right) >= 0)))
+            if (e.Key == BrailleKey.PanLeft || e.Key == BrailleKey.PanRight
+                || (e.Chords != null && (Array.IndexOf(e.Chords, BrailleKey.PanLeft) >= 0
+                                         || Array.IndexOf(e.Chords, BrailleKey.PanRight) >= 0)))
             {
-                bool fwd = e.Key == BrailleKey.Right
-                    || (e.Chords != null && Array.IndexOf(e.Chords, BrailleKey.Right) >= 0);
+                bool fwd = e.Key == BrailleKey.PanRight
+                    || (e.Chords != null && Array.IndexOf(e.Chords, BrailleKey.PanRight) >= 0);
                 _ = PanAndPauseReadingAsync(fwd);
                 return;
             }
         }
 
         // Roteamento de célula: inicia a leitura a partir do caractere da célula tocada.
-        if (e.Key == BrailleKey.RoutingSlot && e.CellIndex >= 0 && _brailleDisplayController != null)
+        if (e.Key == BrailleKey.CursorRouter && e.CellIndex >= 0 && _brailleDisplayController != null)
         {
             int offsetInChunk = _brailleDisplayController.GetTextOffsetForCell(e.CellIndex);
             if (offsetInChunk >= 0)
@@ -759,7 +759,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         {
             switch (cmd)
             {
-                case BrailleCommand.Play:
+                case BrailleCommand.ToggleReadPause:
                     _ttsService.TogglePause();
                     break;
 
@@ -771,7 +771,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                     _ = PanAndPauseReadingAsync(forward: true);
                     break;
 
-                case BrailleCommand.Back:
+                case BrailleCommand.NavigateBack:
                     _ = PanAndPauseReadingAsync(forward: false);
                     break;
             }

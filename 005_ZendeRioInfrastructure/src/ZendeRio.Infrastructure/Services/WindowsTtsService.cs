@@ -891,6 +891,13 @@ namespace ZendeRio.Infrastructure.Services
             }
         }
 
+        /// <summary>Repete a leitura carregada desde o início (comando "repetir página" da linha braille).</summary>
+        public Task RepeatPageAsync()
+        {
+            Restart();
+            return Task.CompletedTask;
+        }
+
         public void Forward(TimeSpan amount)
         {
             if (_mediaPlayer.PlaybackSession.CanSeek)

@@ -53,4 +53,7 @@ public enum BrailleCommand
     ToggleExitWithoutSaving = 47,
     PreviousLine = 48,
     NextLine = 49,
+    // Tratados pela MainWindow (repetir a página, avançar de novo na linha braille).
+    RepeatPage = 50,
+    Retry = 51,
 }

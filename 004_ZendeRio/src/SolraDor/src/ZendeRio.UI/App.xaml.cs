@@ -640,7 +640,7 @@ namespace ZendeRio
             // Braille translator, created with the tables folder, language and dot mode.
             services.AddSingleton(sp => new ZendeRio.Infrastructure.Braille.Liblouis.SwitchableBrailleTranslator(
                 System.IO.Path.Combine(Windows.ApplicationModel.Package.Current.InstalledLocation.Path, "Braille", "Tables"),
-                ZendeRio.Core.Enums.BrailleLanguage.Mns,
+                ZendeRio.Core.Enums.BrailleLanguage.PT,
                 ZendeRio.Core.Enums.BrailleDotMode.EightDot));
             services.AddSingleton<IBrailleTranslator>(sp => sp.GetRequiredService<ZendeRio.Infrastructure.Braille.Liblouis.SwitchableBrailleTranslator>());
 
