@@ -106,7 +106,7 @@ internal sealed record Livro(
 
 internal static class Catalogo
 {
-    public static readonly Livro[] Livros =
+    public static readonly Livro[] Livros = new Livro[]
     {
         new(101, "Dom Casmurro", "Machado de Assis", 1899, "Garnier", "978-85-00000-01-1", "Romance; Literatura brasileira",
             "Bentinho recorda a juventude e o ciúme de Capitu.", "Capítulo I — Do título",
@@ -128,7 +128,13 @@ internal static class Catalogo
             "A viagem de Vasco da Gama à Índia, em dez cantos.", "Canto I",
             "As armas e os barões assinalados, que da ocidental praia Lusitana, por mares nunca de antes navegados, passaram ainda além da Taprobana.",
             new[] { "daisy" }),
-    };
+    }
+    // Os Sermões de Vieira, um por livro: mais de uma página de resultados (a API pagina de 100 em 100).
+    .Concat(Enumerable.Range(1, 120).Select(n => new Livro(
+        200 + n, $"Sermão {n}", "Padre António Vieira", 1679, "Miguel Deslandes", $"978-85-00002-{n:000}-0", "Sermões; Literatura portuguesa",
+        $"O {n}.º dos Sermões do Padre António Vieira.", $"Sermão {n}",
+        $"Este é o {n}.º sermão, pregado e depois impresso na coleção dos Sermões.", new[] { "daisy" })))
+    .ToArray();
 
     public static string Extensao(string formato) => formato == "epub" ? "epub" : "zip";
 

@@ -91,6 +91,20 @@ internal sealed class DashboardHost
         ViewModel.ActiveProfile = profile;
     }
 
+    /// <summary>O painel com os serviços reais que a importação de livros DAISY e EPUB usa.</summary>
+    public DashboardHost(UserProfile profile, ILoggerService logger)
+    {
+        var ui = new UiThreadDouble();
+        ViewModel = new MainDashboardViewModel(
+            Unused<IProfileService>.Create(), Unused<INavigationService>.Create(), Tts,
+            Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
+            Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
+            Unused<IPdfService>.Create(), Unused<IDocxService>.Create(), new ZendeRio.Infrastructure.Services.WindowsEpubService(logger),
+            new ZendeRio.Infrastructure.Services.DaisyService(logger), Unused<IPrinterService>.Create(), ui,
+            logger, ui, Unused<IBookmarkService>.Create(), Unused<IBookmarkSoundService>.Create());
+        ViewModel.ActiveProfile = profile;
+    }
+
     /// <summary>Importa um TXT com este texto pelo caminho de importação do painel.</summary>
     public async Task ImportTextAsync(string text)
     {

@@ -15,6 +15,19 @@ public sealed class MockDigitalLibraryService : IDigitalLibraryService
 
     public LibraryInfo Info { get; }
 
+    public MockDigitalLibraryService(ILibraryCredentialStore credentials)
+    {
+        _credentials = credentials;
+        Info = new LibraryInfo
+        {
+            Id = "mock",
+            DisplayName = "Biblioteca de teste",
+            IdentifierLabel = "Email",
+            SupportedSearchFields = new[] { SearchField.Title, SearchField.Author, SearchField.Isbn, SearchField.Keyword },
+            SupportedFormats = new[] { BookFormat.Daisy, BookFormat.Epub },
+        };
+    }
+
     public async Task<LoginResult> LoginAsync(string identifier, string password, CancellationToken ct)
     {
         await Task.Delay(400, ct).ConfigureAwait(false);

@@ -86,6 +86,8 @@ public class DaisyService : IDaisyService
 
         if (File.Exists(path))
         {
+            // ncc.html (DAISY 2.02) → a pasta onde está.
+            if (Path.GetFileName(path).Equals("ncc.html", StringComparison.OrdinalIgnoreCase)) return (Path.GetDirectoryName(path)!, null);
             var ext = Path.GetExtension(path).ToLowerInvariant();
             if (ext != ".zip" && ext != ".daisy") return (string.Empty, null);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -21,7 +22,8 @@ namespace ZendeRio.Infrastructure.Services;
 /// </summary>
 public sealed class DorinatecaService : IDigitalLibraryService
 {
-    private const string BaseUrl = "https://admin.dorinateca.org.br";
+    /// <summary>Endereço do servidor; a variável de ambiente ZENDERIO_DORINATECA_URL aponta-o para outro (ex.: o stand-in local).</summary>
+    private readonly string _baseUrl = Environment.GetEnvironmentVariable("ZENDERIO_DORINATECA_URL") ?? "https://admin.dorinateca.org.br";
     private const string LoginPath = "/auth/local";
     private const string SearchPath = "/books-abc";
     private const int PageSize = 100;
@@ -46,6 +48,20 @@ public sealed class DorinatecaService : IDigitalLibraryService
 
     public LibraryInfo Info { get; }
 
+    public DorinatecaService(ILibraryCredentialStore credentials, ILoggerService logger)
+    {
+        _credentials = credentials;
+        _logger = logger;
+        Info = new LibraryInfo
+        {
+            Id = "dorinateca",
+            DisplayName = "Dorinateca",
+            IdentifierLabel = "Email",
+            SupportedSearchFields = new[] { SearchField.Title, SearchField.Author, SearchField.Isbn, SearchField.Keyword },
+            SupportedFormats = new[] { BookFormat.Daisy, BookFormat.Epub },
+        };
+    }
+
     // --- Autenticação -------------------------------------------------------------
 
     public async Task<LoginResult> LoginAsync(string identifier, string password, CancellationToken ct)
@@ -60,7 +76,7 @@ public sealed class DorinatecaService : IDigitalLibraryService
                 new KeyValuePair<string, string>("identifier", identifier),
                 new KeyValuePair<string, string>("password", password),
             });
-            using var request = new HttpRequestMessage(HttpMethod.Post, $"{BaseUrl}{LoginPath}") { Content = content };
+            using var request = new HttpRequestMessage(HttpMethod.Post, $"{_baseUrl}{LoginPath}") { Content = content };
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
             using var response = await HttpClient.SendAsync(request, ct).ConfigureAwait(false);
@@ -147,7 +163,7 @@ public sealed class DorinatecaService : IDigitalLibraryService
         };
 
         using var content = new FormUrlEncodedContent(form);
-        using var request = new HttpRequestMessage(HttpMethod.Post, $"{BaseUrl}{SearchPath}") { Content = content };
+        using var request = new HttpRequestMessage(HttpMethod.Post, $"{_baseUrl}{SearchPath}") { Content = content };
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", session.Token);
         DigitalLibraryLog.Log($"SEARCH pedido → param={fieldName} query='{query}' page={page} limit={PageSize} offset={offset}");
@@ -249,8 +265,16 @@ public sealed class DorinatecaService : IDigitalLibraryService
             return epubPath;
         }
 
-        DigitalLibraryLog.Log($"DOWNLOAD concluído → id={book.ExternalId} ficheiro='{tempZip}'");
-        return tempZip;
+        // DAISY: extrai o pacote para uma pasta própria e devolve o ncc.html.
+        var bookFolder = Path.Combine(destinationFolder, fileName);
+        if (Directory.Exists(bookFolder)) Directory.Delete(bookFolder, true);
+        ZipFile.ExtractToDirectory(tempZip, bookFolder);
+        File.Delete(tempZip);
+        var nccPath = Directory.EnumerateFiles(bookFolder, "ncc.html", SearchOption.AllDirectories).FirstOrDefault()
+                      ?? throw new InvalidOperationException("O pacote DAISY não tem ncc.html.");
+
+        DigitalLibraryLog.Log($"DOWNLOAD concluído → id={book.ExternalId} ficheiro='{nccPath}'");
+        return nccPath;
     }
 
     /// <summary>

@@ -64,7 +64,17 @@ public sealed class LibraryCredentialStore : ILibraryCredentialStore
         string json = JsonSerializer.Serialize(credentials, LibraryCredentialsJsonContext.Default.LibraryCredentials);
 
         byte[] plain = Encoding.UTF8.GetBytes(json);
-        byte[] encrypted = System.Security.Cryptography.ProtectedData.Protect(plain, optionalEntropy: null, scope: System.Security.Cryptography.DataProtectionScope.CurrentUser);
+        byte[] encrypted;
+        try
+        {
+            encrypted = System.Security.Cryptography.ProtectedData.Protect(plain, optionalEntropy: null, scope: System.Security.Cryptography.DataProtectionScope.CurrentUser);
+        }
+        catch (PlatformNotSupportedException ex)
+        {
+            // Sem DPAPI (fora do Windows) as credenciais não ficam guardadas; a sessão continua em memória.
+            _logger.Log($"[LibraryCredentialStore] Credenciais de '{libraryId}' não guardadas: {ex.Message}");
+            return;
+        }
 
         await File.WriteAllBytesAsync(GetFilePath(libraryId), encrypted, ct).ConfigureAwait(false);
     }

@@ -738,6 +738,7 @@ namespace ZendeRio.Application.ViewModels
                         break;
                     case ".zip":
                     case ".daisy":
+                    case ".html": // ncc.html de um DAISY já extraído (bibliotecas digitais)
                         if (!await _daisyService.IsDaisyPathAsync(path)) throw new InvalidDataException(path);
                         foreach (var chapter in await _daisyService.ExtractChaptersAsync(path))
                             AddTextPage(chapter.Text);
