@@ -34,7 +34,7 @@ public class DaisyService : IDaisyService
         {
             var (root, _) = await ResolveRootAsync(path, peekOnly: true);
             if (string.IsNullOrEmpty(root)) return false;
-            return DetectVersion(root) != DaisyVersion.Unknown;
+            return root == "peek" || DetectVersion(root) != DaisyVersion.Unknown;
         }
         catch
         {

@@ -93,6 +93,8 @@ namespace ZendeRio.Infrastructure.Services
             sb.AppendLine($"Máquina: {Environment.MachineName}");
             try
             {
+                // Fora do Windows o WinRT não existe (e o finalizador do módulo WinRT derruba o processo).
+                if (!OperatingSystem.IsWindows()) throw new PlatformNotSupportedException();
                 var v = Package.Current.Id.Version;
                 sb.AppendLine($"Versão da App: {v.Major}.{v.Minor}.{v.Build}.{v.Revision}");
             }

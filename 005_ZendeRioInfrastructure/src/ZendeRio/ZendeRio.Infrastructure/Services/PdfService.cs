@@ -13,6 +13,18 @@ namespace ZendeRio.Infrastructure.Services
         private readonly ILoggerService _logger;
         private readonly ILicensingService _licensingService;
 
+        // PDFsharp 6 não procura fontes sozinho: no Windows usa as do sistema; fora dele (ou fonte em falta)
+        // a Segoe WP que vem com o pacote, como o MiniPdf.
+        static PdfService()
+        {
+            try
+            {
+                PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+                PdfSharp.Fonts.GlobalFontSettings.FallbackFontResolver ??= new PdfSharp.Snippets.Font.FailsafeFontResolver();
+            }
+            catch (InvalidOperationException) { /* já configurado por outro componente */ }
+        }
+
         public PdfService(ILoggerService logger, ILicensingService licensingService)
         {
             _logger = logger;
