@@ -54,6 +54,8 @@ namespace ZendeRio.Application.ViewModels
         [NotifyPropertyChangedFor(nameof(CanGoNextPage))]
         [NotifyPropertyChangedFor(nameof(CurrentPageText))]
         [NotifyPropertyChangedFor(nameof(CurrentPageBookmarkOffsetsCsv))]
+        [NotifyCanExecuteChangedFor(nameof(PreviousPageCommand))]
+        [NotifyCanExecuteChangedFor(nameof(NextPageCommand))]
         private int _currentPageIndex;
 
         [ObservableProperty]

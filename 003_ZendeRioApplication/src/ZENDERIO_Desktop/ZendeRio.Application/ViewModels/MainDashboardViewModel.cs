@@ -133,6 +133,27 @@ namespace ZendeRio.Application.ViewModels
                 return steps[0];
             }
         }
+
+        // Ctrl+Shift+C — passa ao contraste seguinte ativo no ciclo do perfil e grava-o.
+        [RelayCommand]
+        private async Task CycleContrast()
+        {
+            if (ActiveProfile == null || ActiveProfile.ContrastCycle.Count == 0) return;
+
+            var cycle = ActiveProfile.ContrastCycle;
+            int current = ActiveProfile.ContrastProfileIndex;
+            ActiveProfile.ContrastProfileIndex = Enumerable.Range(1, cycle.Count)
+                .Select(step => (current + step) % cycle.Count)
+                .FirstOrDefault(i => cycle[i].IsEnabledInCycle, current);
+            await _profileService.SaveProfileAsync(ActiveProfile);
+
+            OnPropertyChanged(nameof(CurrentBackgroundColor));
+            OnPropertyChanged(nameof(CurrentTextColor));
+            OnPropertyChanged(nameof(HighlightBackgroundColor));
+            OnPropertyChanged(nameof(HighlightForegroundColor));
+            foreach (var segment in WordSegments)
+                segment.SetStyle(CurrentTextColor, HighlightBackgroundColor, HighlightForegroundColor, IsWordHighlightEnabled);
+        }
         
         private double _audioVolume = 80;
         public double AudioVolume
@@ -177,6 +198,17 @@ namespace ZendeRio.Application.ViewModels
             string msg = IsImageViewActive ? "Modo Imagem" : "Modo Texto";
             _ = _ttsService.SpeakAsync(msg, true);
         }
+
+        // Ctrl+Shift+L — alterna entre leitura normal e por linha; a leitura em curso continua
+        // da palavra atual no novo modo.
+        [RelayCommand]
+        private async Task ToggleLineReading()
+        {
+            bool wasReading = _isContinuousReadingActive;
+            int offset = Math.Max(0, _lastSpokenWordStart);
+            ActiveReadingMode = IsLineReadingActive ? ReadingMode.Normal : ReadingMode.Line;
+            await ShowPageAsync(CurrentPageIndex, wasReading ? offset : -1);
+        }
         
         // Fase C.3 — visibilidade derivada do texto reconhecido
         public bool HasText => !string.IsNullOrEmpty(RecognizedText);
@@ -211,6 +243,37 @@ namespace ZendeRio.Application.ViewModels
         // Fase C.9 — zoom de imagem
         [ObservableProperty]
         private double _imageZoom = 1.0;
+
+        public void ResetImageZoom() => ImageZoom = ImageZoomMin;
+
+        // Ctrl+Shift+R — linha guia: desligada → horizontal → vertical.
+        [RelayCommand]
+        private void ToggleGuideLine()
+        {
+            GuideLineMode = (GuideLineMode + 1) % 3;
+            IsGuideLineVisible = GuideLineMode != 0;
+        }
+
+        // Ctrl+Shift+F — cortina de foco: desligada → horizontal → vertical.
+        [RelayCommand]
+        private void ToggleFocusCurtain() => FocusCurtainMode = (FocusCurtainMode + 1) % 3;
+
+        // As máscaras e a opacidade ajustadas no teclado ficam no perfil ativo.
+        public async Task SaveFocusCurtainAsync()
+        {
+            if (ActiveProfile == null) return;
+            try
+            {
+                ActiveProfile.FocusCurtainMaskStart = FocusCurtainMaskStart;
+                ActiveProfile.FocusCurtainMaskEnd = FocusCurtainMaskEnd;
+                ActiveProfile.FocusCurtainOpacity = FocusCurtainOpacity;
+                await _profileService.SaveProfileAsync(ActiveProfile);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("[Dashboard Foco] Erro ao guardar a cortina", ex);
+            }
+        }
 
         // Fase C.12 — marcadores de página do utilizador
         [ObservableProperty]
@@ -357,6 +420,7 @@ namespace ZendeRio.Application.ViewModels
                 OnPropertyChanged(nameof(HasMultiplePages));
                 OnPropertyChanged(nameof(CanGoPreviousPage));
                 OnPropertyChanged(nameof(CanGoNextPage));
+                NextPageCommand.NotifyCanExecuteChanged();
             };
 
             // Fase C.5 — estado do scanner em tempo real.

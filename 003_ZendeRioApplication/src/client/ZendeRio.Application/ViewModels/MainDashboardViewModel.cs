@@ -149,6 +149,17 @@ namespace ZendeRio.Application.ViewModels
             ClearPlaylist();
         }
 
+        // Tecla de encaminhamento da linha braille: lê a partir desse carácter da página.
+        [RelayCommand]
+        private async Task StartReadingAtOffset(int offsetInPage)
+        {
+            if (!HasText || SessionPages.Count == 0) return;
+
+            _navResumeState = null;
+            _isUnitSpeechActive = false;
+            await ShowPageAsync(CurrentPageIndex, Math.Max(0, offsetInPage));
+        }
+
         private async Task ResumeReadingFromSavedPointAsync()
         {
             if (!HasText || SessionPages.Count == 0) return;
@@ -606,6 +617,59 @@ namespace ZendeRio.Application.ViewModels
             _playlistIndex = -1;
             _currentSentenceRepeatsRemaining = 0;
             _guideWordPending = false;
+        }
+
+        // Page Up/Page Down e ◀/▶: muda de página; se estava a ler, continua no início da nova.
+        [RelayCommand(CanExecute = nameof(CanGoNextPage))]
+        private Task NextPage() => CanGoNextPage ? ShowPageAsync(CurrentPageIndex + 1, _isContinuousReadingActive ? 0 : -1) : Task.CompletedTask;
+
+        [RelayCommand(CanExecute = nameof(CanGoPreviousPage))]
+        private Task PreviousPage() => CanGoPreviousPage ? ShowPageAsync(CurrentPageIndex - 1, _isContinuousReadingActive ? 0 : -1) : Task.CompletedTask;
+
+        // Pára a leitura e mostra a página no modo ativo; com resumeOffset >= 0 retoma a leitura nesse ponto.
+        private async Task ShowPageAsync(int pageIndex, int resumeOffset)
+        {
+            ResetReadingState();
+            CurrentPageIndex = pageIndex;
+            if (IsLineReadingActive) PrepareWordSegments(CurrentPageText, pageIndex);
+            if (resumeOffset >= 0) await ResumeReadingFromStateAsync(new AddPageResumeState(IsLineReadingActive, pageIndex, resumeOffset));
+        }
+
+        // Setas ←/→: fala a unidade anterior/seguinte (NavigationUnit do perfil) a partir do cursor,
+        // passando à página vizinha nos extremos; Marcador percorre os marcadores.
+        [RelayCommand]
+        private Task NavigateNextUnit() => NavigateUnitAsync(forward: true);
+
+        [RelayCommand]
+        private Task NavigatePreviousUnit() => NavigateUnitAsync(forward: false);
+
+        private async Task NavigateUnitAsync(bool forward)
+        {
+            if (!HasText || CurrentPageIndex < 0 || CurrentPageIndex >= SessionPages.Count) return;
+
+            var unit = ActiveProfile?.NavigationUnit ?? NavigationUnit.Palavra;
+            if (unit == NavigationUnit.Marcador)
+            {
+                await NavigateToAdjacentBookmarkAsync(forward);
+                return;
+            }
+
+            int cursor = _navCursor;
+            var bounds = BuildUnitBoundaries(CurrentPageText, unit);
+            int target = bounds.FindLastIndex(b => b.Start <= cursor) + (forward ? 1 : -1);
+            if (target < 0 || target >= bounds.Count)
+            {
+                int page = CurrentPageIndex + (forward ? 1 : -1);
+                if (page < 0 || page >= SessionPages.Count) return;
+                await ShowPageAsync(page, -1);
+                bounds = BuildUnitBoundaries(CurrentPageText, unit);
+                if (bounds.Count == 0) return;
+                target = forward ? 0 : bounds.Count - 1;
+            }
+
+            var (start, end) = bounds[target];
+            _navCursor = start;
+            await SpeakUnitAsync(CurrentPageText, start, end);
         }
 
         // Salta para o marcador seguinte/anterior; no fim do documento dá a volta com um som.
