@@ -3,13 +3,15 @@ using System.Text.RegularExpressions;
 using ZendeRio.Application.ViewModels;
 using ZendeRio.Core.Interfaces;
 using ZendeRio.Core.Models;
+using ZendeRio.Infrastructure.Services;
 
 namespace ZendeRio.Tests;
 
 /// <summary>
-/// Duplos dos serviços do anfitrião Windows (voz, despacho para a UI, recursos de texto) e o painel
-/// montado com eles. Os serviços que o caminho testado não usa são <see cref="Unused{T}"/>: eventos
-/// aceites, propriedades com o valor por omissão, qualquer chamada falha o teste.
+/// Duplos dos serviços do anfitrião Windows (voz, despacho para a UI, recursos de texto, navegação entre
+/// páginas, sons) e o painel montado com eles e com os serviços reais (DOCX, marcadores, perfis quando dados).
+/// Os serviços que o caminho testado não usa são <see cref="Unused{T}"/>: eventos aceites, propriedades com
+/// o valor por omissão, qualquer chamada falha o teste.
 /// </summary>
 internal sealed class TtsDouble : ITtsService
 {
@@ -54,11 +56,19 @@ internal sealed class TtsDouble : ITtsService
     public Task PlayAudioFileAsync(string filePath) => throw new NotSupportedException();
 }
 
-internal sealed class UiThreadDouble : IDispatcherService, ITranslationService
+internal sealed class UiThreadDouble : IDispatcherService, ITranslationService, INavigationService, IBookmarkSoundService
 {
+    /// <summary>Navegações ("nav:chave") e sons ("som:...") pela ordem em que aconteceram.</summary>
+    public List<string> Events { get; } = new();
     public void RunOnUIThread(Action action) => action();
     public void ExitApp() { }
     public string GetString(string key) => key;
+    public void NavigateTo(string viewKey, object? parameter = null) => Events.Add("nav:" + viewKey);
+    public void GoBack() => Events.Add("nav:back");
+    public bool CanGoBack => false;
+    public void PlayAdded() => Events.Add("som:adicionado");
+    public void PlayRemoved() => Events.Add("som:removido");
+    public void PlayWrap() => Events.Add("som:volta");
 }
 
 public class Unused<T> : DispatchProxy where T : class
@@ -76,26 +86,30 @@ public class Unused<T> : DispatchProxy where T : class
 internal sealed class DashboardHost
 {
     public TtsDouble Tts { get; } = new();
+    public UiThreadDouble Ui { get; } = new();
     public MainDashboardViewModel ViewModel { get; }
 
-    public DashboardHost(UserProfile profile)
+    public DashboardHost(UserProfile profile, IProfileService? profiles = null)
     {
-        var ui = new UiThreadDouble();
+        var ui = Ui;
         ViewModel = new MainDashboardViewModel(
-            Unused<IProfileService>.Create(), Unused<INavigationService>.Create(), Tts,
+            profiles ?? Unused<IProfileService>.Create(), ui, Tts,
             Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
             Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
-            Unused<IPdfService>.Create(), Unused<IDocxService>.Create(), Unused<IEpubService>.Create(),
+            Unused<IPdfService>.Create(), new WindowsDocxService(new MemoryLogger()), Unused<IEpubService>.Create(),
             Unused<IDaisyService>.Create(), Unused<IPrinterService>.Create(), ui,
-            Unused<ILoggerService>.Create(), ui, Unused<IBookmarkService>.Create(), Unused<IBookmarkSoundService>.Create());
+            Unused<ILoggerService>.Create(), ui, new InMemoryBookmarkService(), ui);
         ViewModel.ActiveProfile = profile;
     }
 
     /// <summary>Importa um TXT com este texto pelo caminho de importação do painel.</summary>
-    public async Task ImportTextAsync(string text)
+    public Task ImportTextAsync(string text) => ImportFileAsync(".txt", path => File.WriteAllText(path, text));
+
+    /// <summary>Escreve um ficheiro temporário com esta extensão e importa-o pelo caminho de importação do painel.</summary>
+    public async Task ImportFileAsync(string extension, Action<string> write)
     {
-        string path = Path.Combine(Path.GetTempPath(), $"zenderio_{Guid.NewGuid():N}.txt");
-        await File.WriteAllTextAsync(path, text);
+        string path = Path.Combine(Path.GetTempPath(), $"zenderio_{Guid.NewGuid():N}{extension}");
+        write(path);
         try { await ViewModel.ImportFromPathAsync(path); }
         finally { File.Delete(path); }
     }

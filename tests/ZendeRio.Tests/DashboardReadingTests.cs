@@ -1,12 +1,19 @@
-using System.Reflection;
-using ZendeRio.Application.ViewModels;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using ZendeRio.Core.Enums;
 using ZendeRio.Core.Models;
+using ZendeRio.Infrastructure.Persistence;
+using ZendeRio.Infrastructure.Services;
 
 namespace ZendeRio.Tests;
 
+[Collection(ProfileServiceTests.LocalDatabase)]
 public class DashboardReadingTests
 {
+    private static readonly MemoryLogger Log = new();
+    private static readonly SqlitePersistenceService Db = new(Log);
+
     [Fact]
     public async Task ImportedTxtIsReadInChunksWithTheHighlightFollowingTheWords()
     {
@@ -81,6 +88,84 @@ public class DashboardReadingTests
         Assert.Equal(blank, host.Tts.Spoken.Any(s => s.Text == "Dashboard_TTS_BlankDocument"));
     }
 
+    [Fact]
+    public async Task ImportedDocxIsReadParagraphByParagraphWithTheHighlightOnTheWords()
+    {
+        var host = new DashboardHost(new UserProfile());
+        await host.ImportFileAsync(".docx", path =>
+        {
+            using var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document);
+            doc.AddMainDocumentPart().Document = new Document(new Body(
+                new Paragraph(new Run(new Text("Olá mundo."))), new Paragraph(new Run(new Text("Adeus!")))));
+        });
+
+        string text = "Olá mundo." + Environment.NewLine + "Adeus!" + Environment.NewLine;
+        Assert.Equal(text, Assert.Single(host.ViewModel.SessionPages).PageText);
+        Assert.Equal((text, 0), Assert.Single(host.Tts.Readings));
+
+        host.Tts.PlayLastReading();
+        Assert.Equal((text.IndexOf("Adeus!"), 6), (host.ViewModel.HighlightWordStart, host.ViewModel.HighlightWordLength));
+    }
+
+    [Fact]
+    public async Task TheWordJustSpokenIsBookmarkedAndUnbookmarkedWithASound()
+    {
+        var host = new DashboardHost(new UserProfile());
+        await host.ImportTextAsync("Um dois três.");
+        host.Tts.PlayLastReading();
+        var vm = host.ViewModel;
+
+        vm.ToggleBookmarkAtCurrentWordCommand.Execute(null);
+        Assert.Equal(("8", "8"), (vm.BookmarkOffsetsCsv, vm.CurrentPageBookmarkOffsetsCsv));
+
+        vm.ToggleBookmarkAtCurrentWordCommand.Execute(null);
+        Assert.Equal("", vm.CurrentPageBookmarkOffsetsCsv);
+        Assert.Equal(new[] { "som:adicionado", "som:removido" }, host.Ui.Events);
+    }
+
+    [Fact]
+    public async Task SwitchingProfileWithADocumentOpenAsksFirstThenClearsItAndActivatesTheProfile()
+    {
+        var profiles = new ProfileService(Db, new SettingsService(Db, Log), Log);
+        var start = ProfilePresets.GetPreset(ProfileType.BaixaVisao);
+        await profiles.SetActiveProfileAsync(start);
+        var host = new DashboardHost(start, profiles);
+        await host.ImportTextAsync("Texto.");
+        var vm = host.ViewModel;
+        var target = vm.AvailableProfiles.Single(p => p.Type == ProfileType.Dislexia);
+
+        await vm.ChangeProfileCommand.ExecuteAsync(target);
+        Assert.True(vm.IsChangeProfileConfirmModalVisible);
+        Assert.Same(start, vm.ActiveProfile);
+
+        await vm.ConfirmChangeProfileCommand.ExecuteAsync(null);
+        Assert.Empty(vm.SessionPages);
+        Assert.Equal((target.Id, target.Name.ToUpperInvariant()), (vm.ActiveProfile.Id, vm.ActiveProfileFullName));
+        Assert.Equal(target.Id, (await new ProfileService(Db, new SettingsService(Db, Log), Log).GetActiveProfileAsync())?.Id);
+        Assert.Equal("nav:dashboard", host.Ui.Events[^1]);
+    }
+
+    [Fact]
+    public async Task PageKeysMoveBetweenPagesAndTheReadingFollows()
+    {
+        var host = new DashboardHost(new UserProfile());
+        await host.ImportTextAsync("Primeira página.");
+        await host.ImportTextAsync("Segunda página.");
+        var vm = host.ViewModel;
+        Assert.Equal((true, false), (vm.NextPageCommand.CanExecute(null), vm.PreviousPageCommand.CanExecute(null)));
+
+        vm.NextPageCommand.Execute(null);
+        Assert.Equal(1, vm.CurrentPageIndex);
+        Assert.Equal(("Segunda página.", 0), host.Tts.Readings[^1]);
+        Assert.Equal((false, true), (vm.NextPageCommand.CanExecute(null), vm.PreviousPageCommand.CanExecute(null)));
+
+        vm.NextPageCommand.Execute(null); // Page Down na última página não sai dela
+        Assert.Equal(1, vm.CurrentPageIndex);
+
+        vm.PreviousPageCommand.Execute(null);
+        Assert.Equal((0, ("Primeira página.", 0)), (vm.CurrentPageIndex, host.Tts.Readings[^1]));
+    }
+
     public static TheoryData<NavigationUnit, string[]> Units => new()
     {
         { NavigationUnit.Palavra, new[] { "Olá", "mundo.", "Adeus!" } },
@@ -91,11 +176,53 @@ public class DashboardReadingTests
 
     [Theory]
     [MemberData(nameof(Units))]
-    public void UnitBoundariesSplitThePageText(NavigationUnit unit, string[] expected)
+    public async Task ArrowsSpeakTheProfileUnitsAcrossPages(NavigationUnit unit, string[] firstPage)
     {
-        const string page = "Olá mundo.\n\nAdeus!";
-        var build = typeof(MainDashboardViewModel).GetMethod("BuildUnitBoundaries", BindingFlags.NonPublic | BindingFlags.Static)!;
-        var bounds = (List<(int Start, int End)>)build.Invoke(null, new object[] { page, unit })!;
-        Assert.Equal(expected, bounds.Select(b => page[b.Start..b.End]));
+        var host = new DashboardHost(new UserProfile { NavigationUnit = unit, AutoStartTtsAfterScan = false });
+        await host.ImportTextAsync("Olá mundo.\n\nAdeus!");
+        await host.ImportTextAsync("Fim.");
+        var vm = host.ViewModel;
+
+        for (int i = 0; i <= firstPage.Length + 1; i++)
+        {
+            await vm.NavigateNextUnitCommand.ExecuteAsync(null);
+            host.Tts.PlayLastReading(); // as palavras faladas levam o cursor para dentro da unidade
+        }
+        Assert.Equal(firstPage.Append("Fim."), host.Tts.Readings.Select(r => r.Text));
+
+        await vm.NavigatePreviousUnitCommand.ExecuteAsync(null);
+        Assert.Equal((0, firstPage[^1]), (vm.CurrentPageIndex, host.Tts.Readings[^1].Text));
+    }
+
+    [Fact]
+    public async Task ContrastCyclesThroughTheEnabledPresetsAndIsSaved()
+    {
+        var profiles = new ProfileService(Db, new SettingsService(Db, Log), Log);
+        var mine = new UserProfile { Name = "Contraste " + Guid.NewGuid().ToString("N") };
+        mine.ContrastCycle[1].IsEnabledInCycle = false;
+        await profiles.SaveProfileAsync(mine);
+        try
+        {
+            var vm = new DashboardHost(mine, profiles).ViewModel;
+            var changed = new List<string?>();
+            vm.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            var seen = new List<int>();
+            for (int i = 0; i < 4; i++)
+            {
+                await vm.CycleContrastCommand.ExecuteAsync(null);
+                seen.Add(mine.ContrastProfileIndex);
+            }
+            Assert.Equal(new[] { 2, 3, 4, 0 }, seen);
+            Assert.Contains(nameof(vm.CurrentBackgroundColor), changed);
+            Assert.Equal(mine.ContrastCycle[0].BackgroundColor, vm.CurrentBackgroundColor);
+
+            await vm.CycleContrastCommand.ExecuteAsync(null);
+            Assert.Equal(2, (await profiles.GetProfilesAsync()).Single(p => p.Id == mine.Id).ContrastProfileIndex);
+        }
+        finally
+        {
+            await profiles.DeleteProfileAsync(mine.Id);
+        }
     }
 }

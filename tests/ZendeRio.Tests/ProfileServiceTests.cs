@@ -18,8 +18,12 @@ internal sealed class MemoryLogger : ILoggerService
     public string GetLogPath() => string.Empty;
 }
 
+[Collection(LocalDatabase)]
 public class ProfileServiceTests
 {
+    /// <summary>Os testes que mudam o perfil ativo da base local não correm ao mesmo tempo.</summary>
+    public const string LocalDatabase = "Base de dados local";
+
     private static readonly MemoryLogger Log = new();
     private static readonly SqlitePersistenceService Db = new(Log);
 
