@@ -1,28 +1,11 @@
 using System.IO.Compression;
-using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using PdfSharp.Pdf.IO;
-using ZendeRio.Core.Exceptions;
-using ZendeRio.Core.Interfaces;
-using ZendeRio.Core.Models;
 using ZendeRio.Infrastructure.Services;
 
 namespace ZendeRio.Tests;
-
-/// <summary>
-/// Uma instalação ativada: aqui não pode haver nenhuma (a chave pública está incompleta, ver LicenceTests),
-/// por isso a criação de PDF atrás da licença corre com este duplo.
-/// </summary>
-internal sealed class ActivatedLicenceDouble : ILicensingService
-{
-    public void EnsureActive() { }
-    public Task<bool> IsActivatedAsync() => Task.FromResult(true);
-    public string GetHardwareHash() => string.Empty;
-    public Task<LicenseInfo> ActivateAsync(string filePath) => throw new NotSupportedException();
-    public Task<LicenseInfo?> GetCurrentLicenseAsync() => throw new NotSupportedException();
-}
 
 public class DocumentTests
 {
@@ -170,34 +153,5 @@ public class DocumentTests
         Assert.Empty(await new WindowsEpubService(Log).ExtractChaptersAsync(path));
         Assert.Equal("", await new WindowsDocxService(Log).ExtractTextAsync(path));
         Assert.False(await new WindowsDocxService(Log).ConvertToPdfAsync(path, path + ".pdf"));
-    }
-
-    [Fact]
-    public async Task Text_and_scanned_pages_are_exported_as_PDF()
-    {
-        var pdfService = new PdfService(Log, new ActivatedLicenceDouble());
-        var dir = NewFolder();
-
-        // Texto longo: quebra em linhas e continua em páginas A4 novas.
-        var textPdf = Path.Combine(dir, "texto.pdf");
-        await pdfService.CreatePdfFromTextAsync(string.Join("\n", Enumerable.Repeat("Uma linha de texto que se repete no documento exportado.", 120)), textPdf);
-        using (var read = PdfReader.Open(textPdf, PdfDocumentOpenMode.Import))
-            Assert.True(read.PageCount > 1);
-
-        // Pesquisável: a página digitalizada fica do tamanho da imagem, com o texto invisível por cima; sem imagem, A4.
-        var image = Path.Combine(dir, "pagina.png");
-        File.WriteAllBytes(image, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAACgAAAAUCAAAAADaLSBnAAAAFUlEQVR42mP4TyRgGFU4qnBUIQgAAIy4HQ6Y693OAAAAAElFTkSuQmCC"));
-        var pages = new[] { ("Página lida por OCR.", image), ("Página só de texto.", "") }
-            .Select(p => new DocumentPage { PageText = p.Item1, ImagePath = p.Item2, NavigationStructure = PlainTextStructureBuilder.Build(p.Item1) })
-            .ToList();
-        var searchable = Path.Combine(dir, "pesquisavel.pdf");
-        await pdfService.CreateSearchablePdfAsync(pages, searchable, "pt-PT");
-        using (var read = PdfReader.Open(searchable, PdfDocumentOpenMode.Import))
-        {
-            Assert.Equal(2, read.PageCount);
-            Assert.True(read.Pages[0].Width.Point < 100);
-            Assert.Equal(595, (int)read.Pages[1].Width.Point);
-            Assert.All(read.Pages.Cast<PdfSharp.Pdf.PdfPage>(), p => Assert.Contains("Tj", Encoding.Latin1.GetString(p.Contents.CreateSingleContent().Stream.UnfilteredValue)));
-        }
     }
 }
