@@ -89,30 +89,18 @@ internal sealed class DashboardHost
     public UiThreadDouble Ui { get; } = new();
     public MainDashboardViewModel ViewModel { get; }
 
-    public DashboardHost(UserProfile profile, IProfileService? profiles = null)
+    /// <summary>O painel com os serviços reais que correm aqui (DOCX, EPUB, DAISY, marcadores); só o anfitrião Windows é duplo.</summary>
+    public DashboardHost(UserProfile profile, IProfileService? profiles = null, ILoggerService? logger = null)
     {
         var ui = Ui;
+        logger ??= new MemoryLogger();
         ViewModel = new MainDashboardViewModel(
             profiles ?? Unused<IProfileService>.Create(), ui, Tts,
             Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
             Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
-            Unused<IPdfService>.Create(), new WindowsDocxService(new MemoryLogger()), Unused<IEpubService>.Create(),
-            Unused<IDaisyService>.Create(), Unused<IPrinterService>.Create(), ui,
-            Unused<ILoggerService>.Create(), ui, new InMemoryBookmarkService(), ui);
-        ViewModel.ActiveProfile = profile;
-    }
-
-    /// <summary>O painel com os serviços reais que a importação de livros DAISY e EPUB usa.</summary>
-    public DashboardHost(UserProfile profile, ILoggerService logger)
-    {
-        var ui = new UiThreadDouble();
-        ViewModel = new MainDashboardViewModel(
-            Unused<IProfileService>.Create(), Unused<INavigationService>.Create(), Tts,
-            Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
-            Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
-            Unused<IPdfService>.Create(), Unused<IDocxService>.Create(), new ZendeRio.Infrastructure.Services.WindowsEpubService(logger),
-            new ZendeRio.Infrastructure.Services.DaisyService(logger), Unused<IPrinterService>.Create(), ui,
-            logger, ui, Unused<IBookmarkService>.Create(), Unused<IBookmarkSoundService>.Create());
+            Unused<IPdfService>.Create(), new WindowsDocxService(logger), new WindowsEpubService(logger),
+            new DaisyService(logger), Unused<IPrinterService>.Create(), ui,
+            logger, ui, new InMemoryBookmarkService(), ui);
         ViewModel.ActiveProfile = profile;
     }
 

@@ -94,7 +94,7 @@ public class DigitalLibraryBrowserTests
     {
         var store = new LibraryCredentialStore(_log);
         var registry = new LibraryRegistry(new IDigitalLibraryService[] { await DorinatecaStandIn.NewServiceAsync(store, _log) });
-        var dashboard = new DashboardHost(new UserProfile { AutoStartTtsAfterScan = false }, _log).ViewModel;
+        var dashboard = new DashboardHost(new UserProfile { AutoStartTtsAfterScan = false }, logger: _log).ViewModel;
         var vm = new DigitalLibraryBrowserViewModel(registry, store, _nav, _tts, new UiThreadDouble(), dashboard);
         await vm.InitializeAsync("dorinateca");
         return (vm, dashboard);
