@@ -56,8 +56,16 @@ internal sealed class TtsDouble : ITtsService
     public Task PlayAudioFileAsync(string filePath) => throw new NotSupportedException();
 }
 
-internal sealed class UiThreadDouble : IDispatcherService, ITranslationService, INavigationService, IBookmarkSoundService
+internal sealed class UiThreadDouble : IDispatcherService, ITranslationService, INavigationService, IBookmarkSoundService, IFilePickerService
 {
+    /// <summary>O ficheiro que o seletor "Abrir" devolve (null = cancelado).</summary>
+    public string? FileToOpen { get; set; }
+    public Task<string?> PickOpenFileAsync(string[] allowedExtensions) => Task.FromResult(FileToOpen);
+    public void Initialize(IntPtr windowHandle) => throw new NotSupportedException();
+    public Task<string?> PickSaveFileAsync(string suggestedFileName, string fileTypeFilter, string fileTypeDisplayName, string? initialFolder = null) => throw new NotSupportedException();
+    public Task<string?> PickSaveFileAsync(string suggestedFileName, Dictionary<string, List<string>> fileTypeChoices, string? initialFolder = null) => throw new NotSupportedException();
+    public Task<string?> PickFolderAsync(string? initialFolder = null) => throw new NotSupportedException();
+
     /// <summary>Navegações ("nav:chave") e sons ("som:...") pela ordem em que aconteceram.</summary>
     public List<string> Events { get; } = new();
     public void RunOnUIThread(Action action) => action();
@@ -97,7 +105,7 @@ internal sealed class DashboardHost
         ViewModel = new MainDashboardViewModel(
             profiles ?? Unused<IProfileService>.Create(), ui, Tts,
             Unused<IOcrService>.Create(), Unused<IAiOcrService>.Create(), Unused<ISettingsService>.Create(),
-            Unused<IScannerService>.Create(), Unused<IShareService>.Create(), Unused<IFilePickerService>.Create(),
+            Unused<IScannerService>.Create(), Unused<IShareService>.Create(), ui,
             Unused<IPdfService>.Create(), new WindowsDocxService(logger), new WindowsEpubService(logger),
             new DaisyService(logger), Unused<IPrinterService>.Create(), ui,
             logger, ui, new InMemoryBookmarkService(), ui);

@@ -146,6 +146,38 @@ public class DashboardReadingTests
     }
 
     [Fact]
+    public async Task AnImportShowsItsFirstPageAndANewImportStartsAtTheFirstPage()
+    {
+        var host = new DashboardHost(new UserProfile { AutoStartTtsAfterScan = false });
+        var vm = host.ViewModel;
+        var changed = new List<string?>();
+        vm.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        await host.ImportTextAsync("Primeira.");
+        Assert.Contains(nameof(vm.CurrentPageText), changed);
+        Assert.Equal("Primeira.", vm.CurrentPageText);
+
+        await host.ImportTextAsync("Segunda.");
+        vm.NextPageCommand.Execute(null);
+        host.Ui.FileToOpen = Path.Combine(Path.GetTempPath(), $"zenderio_{Guid.NewGuid():N}.txt");
+        File.WriteAllText(host.Ui.FileToOpen, "Nova.");
+        await vm.ConfirmNewImportCommand.ExecuteAsync(null);
+        Assert.Equal(("1 de 1", "Nova."), (vm.PageIndicator, vm.CurrentPageText));
+    }
+
+    [Fact]
+    public async Task TheProfileFocusToolsAndReadingModeShowOnTheDashboard()
+    {
+        var profiles = new ProfileService(Db, new SettingsService(Db, Log), Log);
+        var vm = new DashboardHost(new UserProfile(), profiles).ViewModel;
+
+        await vm.ChangeProfileCommand.ExecuteAsync(ProfilePresets.GetPreset(ProfileType.Tdah)); // cortina ligada, modo 0
+        Assert.Equal((1, true), (vm.FocusCurtainMode, vm.IsNormalReadingActive));
+
+        await vm.ChangeProfileCommand.ExecuteAsync(ProfilePresets.GetPreset(ProfileType.Tea)); // leitura por linha
+        Assert.Equal((0, true), (vm.FocusCurtainMode, vm.IsLineReadingActive));
+    }
+
+    [Fact]
     public async Task PageKeysMoveBetweenPagesAndTheReadingFollows()
     {
         var host = new DashboardHost(new UserProfile());
@@ -166,20 +198,21 @@ public class DashboardReadingTests
         Assert.Equal((0, ("Primeira página.", 0)), (vm.CurrentPageIndex, host.Tts.Readings[^1]));
     }
 
-    public static TheoryData<NavigationUnit, string[]> Units => new()
+    public static TheoryData<NavigationUnit, string[], string> Units => new()
     {
-        { NavigationUnit.Palavra, new[] { "Olá", "mundo.", "Adeus!" } },
-        { NavigationUnit.Frase, new[] { "Olá mundo.", "\n\nAdeus!" } },
-        { NavigationUnit.Paragrafo, new[] { "Olá mundo.", "Adeus!" } },
-        { NavigationUnit.Pagina, new[] { "Olá mundo.\n\nAdeus!" } },
+        { NavigationUnit.Palavra, new[] { "Olá", "mundo.", "Adeus!" }, "\n" },
+        { NavigationUnit.Frase, new[] { "Olá mundo.", "\n\nAdeus!" }, "\n" },
+        { NavigationUnit.Paragrafo, new[] { "Olá mundo.", "Adeus!" }, "\n" },
+        { NavigationUnit.Paragrafo, new[] { "Olá mundo.", "Adeus!" }, "\r\n" }, // texto do Windows
+        { NavigationUnit.Pagina, new[] { "Olá mundo.\n\nAdeus!" }, "\n" },
     };
 
     [Theory]
     [MemberData(nameof(Units))]
-    public async Task ArrowsSpeakTheProfileUnitsAcrossPages(NavigationUnit unit, string[] firstPage)
+    public async Task ArrowsSpeakTheProfileUnitsAcrossPages(NavigationUnit unit, string[] firstPage, string newLine)
     {
         var host = new DashboardHost(new UserProfile { NavigationUnit = unit, AutoStartTtsAfterScan = false });
-        await host.ImportTextAsync("Olá mundo.\n\nAdeus!");
+        await host.ImportTextAsync($"Olá mundo.{newLine}{newLine}Adeus!");
         await host.ImportTextAsync("Fim.");
         var vm = host.ViewModel;
 

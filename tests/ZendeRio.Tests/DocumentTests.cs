@@ -44,7 +44,7 @@ public class DocumentTests
             </manifest><spine><itemref idref="txt"/></spine></package>
             """),
         ("navegacao.ncx", """<ncx xmlns="http://www.daisy.org/z3986/2005/ncx/"><navMap><navPoint class="h1"><navLabel><text>Capítulo 1</text></navLabel><content src="livro.xml#c1"/></navPoint></navMap></ncx>"""),
-        ("livro.xml", "<dtbook><book><h1 id=\"c1\">Capítulo 1</h1>\n<p>Era uma vez.</p>\n<p>Fim &amp; início.</p></book></dtbook>"));
+        ("livro.xml", "<dtbook><book><level1 id=\"c1\"><h1>Capítulo 1</h1><p>Era uma vez.</p><p>Fim &amp; início.</p></level1></book></dtbook>"));
 
     private static string Zip(string folder)
     {
@@ -101,7 +101,7 @@ public class DocumentTests
                 <spine toc="ncx"><itemref idref="c1"/><itemref idref="c2"/></spine></package>
                 """),
             ("OEBPS/toc.ncx", """<ncx xmlns="http://www.daisy.org/z3986/2005/ncx/" version="2005-1"><head/><docTitle><text>Livro</text></docTitle><navMap><navPoint id="n1" playOrder="1"><navLabel><text>Um</text></navLabel><content src="c1.xhtml"/></navPoint></navMap></ncx>"""),
-            ("OEBPS/c1.xhtml", """<html xmlns="http://www.w3.org/1999/xhtml"><head><style>p{}</style></head><body><nav>índice</nav><p>Capítulo um &amp; mais.</p><script>x()</script></body></html>"""),
+            ("OEBPS/c1.xhtml", """<html xmlns="http://www.w3.org/1999/xhtml"><head><title>Cap 1</title><style>p{}</style></head><body><nav>índice</nav><p>Capítulo um &amp; mais.</p><p>Outro.</p><script>x()</script></body></html>"""),
             ("OEBPS/c2.xhtml", """<html xmlns="http://www.w3.org/1999/xhtml"><body><p>Capítulo dois.</p></body></html>"""));
         var epub = dir + ".epub";
         using (var zip = ZipFile.Open(epub, ZipArchiveMode.Create))
@@ -120,8 +120,8 @@ public class DocumentTests
         var epub = new WindowsEpubService(Log);
         var path = Epub();
 
-        Assert.Equal(new[] { "Capítulo um & mais.", "Capítulo dois." }, await epub.ExtractChaptersAsync(path));
-        Assert.Equal("Capítulo um & mais.\n\nCapítulo dois.", (await epub.ExtractTextAsync(path)).ReplaceLineEndings("\n"));
+        Assert.Equal(new[] { "Capítulo um & mais.\nOutro.", "Capítulo dois." }, await epub.ExtractChaptersAsync(path));
+        Assert.Equal("Capítulo um & mais.\nOutro.\n\nCapítulo dois.", (await epub.ExtractTextAsync(path)).ReplaceLineEndings("\n"));
     }
 
     private static string Docx(params string[] paragraphs)

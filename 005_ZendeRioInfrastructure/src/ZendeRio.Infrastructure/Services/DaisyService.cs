@@ -238,7 +238,7 @@ public class DaisyService : IDaisyService
         if (body == null) return CleanText(doc.DocumentNode.InnerText);
 
         if (string.IsNullOrEmpty(startAnchor))
-            return CleanText(body.InnerText);
+            return CleanText(BlockText(body));
 
         var sb = new StringBuilder();
         bool started = false;
@@ -259,16 +259,27 @@ public class DaisyService : IDaisyService
             {
                 sb.Append(node.InnerText);
             }
-            else if (node.NodeType == HtmlNodeType.Element)
+            else if (node.NodeType == HtmlNodeType.Element && IsBlock(node.Name))
             {
-                var n = node.Name.ToLowerInvariant();
-                if (n == "p" || n == "br" || n == "div" || n == "hr" || (n.Length == 2 && n[0] == 'h' && n[1] >= '1' && n[1] <= '6'))
-                    sb.Append('\n');
+                sb.Append('\n');
             }
         }
 
         return CleanText(sb.ToString());
     }
+
+    private static bool IsBlock(string name)
+    {
+        var n = name.ToLowerInvariant();
+        return n == "p" || n == "br" || n == "div" || n == "hr" || (n.Length == 2 && n[0] == 'h' && n[1] >= '1' && n[1] <= '6');
+    }
+
+    // O texto do elemento com uma quebra de linha antes de cada bloco, para os blocos não se colarem.
+    internal static string BlockText(HtmlNode node) => string.Concat(node.DescendantsAndSelf()
+        .Select(n => n.NodeType == HtmlNodeType.Text ? n.InnerText : n.NodeType == HtmlNodeType.Element && IsBlock(n.Name) ? "\n" : ""));
+
+    private static string BlockText(XElement element) => string.Concat(element.DescendantNodesAndSelf()
+        .Select(n => n is XText t ? t.Value : n is XElement e && IsBlock(e.Name.LocalName) ? "\n" : ""));
 
     private static bool HasAnchor(HtmlNode n, string anchor)
     {
@@ -418,14 +429,14 @@ public class DaisyService : IDaisyService
             // (os descendentes já estão incluídos no Value do elemento).
             var sb = new StringBuilder();
             var startEl = allElems[s];
-            sb.Append(startEl.Value);
+            sb.Append(BlockText(startEl));
             sb.Append('\n');
             for (int i2 = s + 1; i2 < end; i2++)
             {
                 var e = allElems[i2];
                 // só os "raiz" do intervalo: nenhum ancestral é este startEl
                 if (IsDescendantOf(e, startEl)) continue;
-                sb.Append(e.Value);
+                sb.Append(BlockText(e));
                 sb.Append('\n');
                 // salta as subárvores do elemento atual (já incluídas via Value dele)
                 int skip = e.Descendants().Count();
@@ -481,7 +492,7 @@ public class DaisyService : IDaisyService
             try
             {
                 var xdoc = LoadXmlTolerant(path);
-                return CleanText(xdoc.Root?.Value ?? "");
+                return CleanText(xdoc.Root == null ? "" : BlockText(xdoc.Root));
             }
             catch { /* fallback HTML */ }
         }
@@ -489,7 +500,7 @@ public class DaisyService : IDaisyService
         var doc = new HtmlDocument { OptionAutoCloseOnEnd = true, OptionReadEncoding = false };
         doc.Load(path, DetectEncoding(path));
         var body = doc.DocumentNode.SelectSingleNode("//body") ?? doc.DocumentNode;
-        return CleanText(body.InnerText);
+        return CleanText(BlockText(body));
     }
 
     // ------------------------------------------------------------------

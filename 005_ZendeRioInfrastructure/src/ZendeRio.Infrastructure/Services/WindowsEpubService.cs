@@ -71,8 +71,8 @@ public class WindowsEpubService : IEpubService
                             .ToList();
                         nodesToRemove.ForEach(n => n.Remove());
 
-                        // Pegar o texto puro do documento
-                        string rawText = doc.DocumentNode.InnerText;
+                        // Pegar o texto puro do corpo (sem o <title> do <head>), com os blocos em linhas
+                        string rawText = DaisyService.BlockText(doc.DocumentNode.SelectSingleNode("//body") ?? doc.DocumentNode);
                         
                         if (string.IsNullOrWhiteSpace(rawText))
                         {

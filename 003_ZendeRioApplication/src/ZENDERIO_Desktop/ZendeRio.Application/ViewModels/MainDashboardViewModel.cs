@@ -420,7 +420,10 @@ namespace ZendeRio.Application.ViewModels
                 OnPropertyChanged(nameof(HasMultiplePages));
                 OnPropertyChanged(nameof(CanGoPreviousPage));
                 OnPropertyChanged(nameof(CanGoNextPage));
+                OnPropertyChanged(nameof(CurrentPageText));
+                OnPropertyChanged(nameof(CurrentPageBookmarkOffsetsCsv));
                 NextPageCommand.NotifyCanExecuteChanged();
+                PrepareImageWordBoxes(CurrentPageIndex);
             };
 
             // Fase C.5 — estado do scanner em tempo real.
@@ -460,10 +463,10 @@ namespace ZendeRio.Application.ViewModels
         {
             int? previousProfileId = ActiveProfile?.Id;
             ActiveProfile = await _profileService.GetActiveProfileAsync();
-            if (previousProfileId.HasValue && ActiveProfile != null && !Equals(ActiveProfile.Id, previousProfileId))
+            if (ActiveProfile != null && !Equals(ActiveProfile.Id, previousProfileId))
             {
-                // perfil mudou: repõe o modo de leitura
-                ActiveReadingMode = ReadingMode.Normal;
+                // perfil novo ou mudou: o modo de leitura do perfil
+                ActiveReadingMode = ActiveProfile.IsLineReadingEnabled ? ReadingMode.Line : ReadingMode.Normal;
             }
             ActiveProfileName = ToInitials(ActiveProfile.Name);
             ActiveProfileFullName = (ActiveProfile.Name ?? string.Empty).ToUpperInvariant();
@@ -650,6 +653,7 @@ namespace ZendeRio.Application.ViewModels
             _navResumeState = null;
             _bookmarkService.ClearAll();
             SessionPages.Clear();
+            CurrentPageIndex = 0;
             RecognizedText = "";
             DocumentTitle = "";
             IsLastDocumentBlank = false;
@@ -920,12 +924,13 @@ namespace ZendeRio.Application.ViewModels
         private void UpdateFocusProperties()
         {
             if (ActiveProfile == null) return;
-            FocusCurtainMode = ActiveProfile.FocusCurtainMode;
+            // Ligadas no perfil: no seu modo, ou no primeiro (horizontal) quando o modo é 0.
+            FocusCurtainMode = ActiveProfile.IsFocusCurtainEnabled ? Math.Max(1, ActiveProfile.FocusCurtainMode) : 0;
             FocusCurtainMaskStart = ActiveProfile.FocusCurtainMaskStart;
             FocusCurtainMaskEnd = ActiveProfile.FocusCurtainMaskEnd;
             FocusCurtainOpacity = ActiveProfile.FocusCurtainOpacity;
             IsGuideLineVisible = ActiveProfile.IsReferenceLineEnabled;
-            GuideLineMode = ActiveProfile.GuideLineMode;
+            GuideLineMode = ActiveProfile.IsReferenceLineEnabled ? Math.Max(1, ActiveProfile.GuideLineMode) : 0;
             GuideLineThickness = ActiveProfile.GuideLineThickness;
             GuideLineVerticalPosition = ActiveProfile.GuideLineVerticalPosition;
             GuideLineColor = ActiveProfile.GuideLineColor;

@@ -793,7 +793,7 @@ namespace ZendeRio.Application.ViewModels
                 case NavigationUnit.Paragrafo:
                 {
                     int paraStart = 0;
-                    var nlMatches = Regex.Matches(pageText, @"\n{2,}");
+                    var nlMatches = Regex.Matches(pageText, @"(\r?\n){2,}");
                     foreach (Match m in nlMatches)
                     {
                         if (m.Index > paraStart)
