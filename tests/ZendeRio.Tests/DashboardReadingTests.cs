@@ -178,6 +178,29 @@ public class DashboardReadingTests
     }
 
     [Fact]
+    public async Task TheDashboardListsTheProfilesFromTheFirstOneOn()
+    {
+        await Db.SetActiveProfileIdAsync(0); // primeiro arranque: ainda não há perfil
+        var profiles = new ProfileService(Db, new SettingsService(Db, Log), Log);
+        var vm = new DashboardHost(null!, profiles).ViewModel;
+        await vm.RefreshActiveProfileAsync();
+
+        var first = new UserProfile { Name = "Primeiro " + Guid.NewGuid().ToString("N")[..8] };
+        await profiles.SaveProfileAsync(first);
+        await profiles.SetActiveProfileAsync(first);
+        try
+        {
+            await vm.RefreshActiveProfileAsync(); // ao voltar ao painel
+            Assert.Contains(vm.AvailableProfiles, p => p.Id == first.Id);
+            Assert.Equal(first.Name.ToUpperInvariant(), vm.ActiveProfileFullName);
+        }
+        finally
+        {
+            await profiles.DeleteProfileAsync(first.Id);
+        }
+    }
+
+    [Fact]
     public async Task PageKeysMoveBetweenPagesAndTheReadingFollows()
     {
         var host = new DashboardHost(new UserProfile());

@@ -161,3 +161,38 @@ public class DigitalLibraryBrowserTests
         Assert.Contains((warning, true, 0), _tts.Spoken);
     }
 }
+
+/// <summary>Cofre em memória: o LibraryCredentialStore só guarda com o DPAPI do Windows.</summary>
+internal sealed class MemoryCredentialStore : ILibraryCredentialStore
+{
+    private readonly Dictionary<string, LibraryCredentials> _saved = new();
+    public Task<LibraryCredentials?> LoadAsync(string libraryId, CancellationToken ct) => Task.FromResult(_saved.GetValueOrDefault(libraryId));
+    public Task SaveAsync(string libraryId, LibraryCredentials credentials, CancellationToken ct) { _saved[libraryId] = credentials; return Task.CompletedTask; }
+    public Task DeleteAsync(string libraryId, CancellationToken ct) { _saved.Remove(libraryId); return Task.CompletedTask; }
+    public Task<bool> HasCredentialsAsync(string libraryId, CancellationToken ct) => Task.FromResult(_saved.ContainsKey(libraryId));
+}
+
+public class LibrariesSettingsTests
+{
+    [Fact]
+    public async Task Forgetting_the_credentials_updates_the_row_for_the_eye_and_the_screen_reader()
+    {
+        var log = new MemoryLogger();
+        var store = new MemoryCredentialStore();
+        await store.SaveAsync("dorinateca", new LibraryCredentials { LibraryId = "dorinateca", Identifier = DorinatecaStubServer.TestUser }, default);
+        var registry = new LibraryRegistry(new IDigitalLibraryService[] { await DorinatecaStandIn.NewServiceAsync(store, log) });
+        var vm = new LibrariesSettingsViewModel(registry, store, new NavigationDouble(), new TtsDouble(), new UiThreadDouble());
+        await vm.ReloadAsync();
+        var row = Assert.Single(vm.Items);
+        Assert.Equal("LibSettings_Status_HasSession", row.StatusText);
+        var changed = new List<string?>();
+        row.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        vm.ForgetCredentialsCommand.Execute("dorinateca");
+        await vm.ConfirmForgetCommand.ExecuteAsync(null);
+
+        Assert.Equal("LibSettings_Status_NoSession", row.StatusText);
+        Assert.Contains(nameof(row.StatusText), changed);
+        Assert.Contains(nameof(row.AccessibleName), changed);
+    }
+}

@@ -513,7 +513,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         await _ttsService.SpeakAsync($"{prefix} {screenName}", isPriority: true);
     }
 
-    private async Task AnnounceShortcutsHelpAsync()
+    public async Task AnnounceShortcutsHelpAsync()
     {
         string entryKey = ContentFrame.Content switch
         {
@@ -567,6 +567,15 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
 
         _ttsService.SetRate(_currentSettings.TtsSpeed);
         ScheduleSaveSettings();
+
+        // A velocidade fica também no perfil ativo (como a letra e o contraste do painel), senão volta no arranque.
+        var profileService = App.GetService<IProfileService>();
+        var activeProfile = await profileService.GetActiveProfileAsync();
+        if (activeProfile != null)
+        {
+            activeProfile.TtsSpeed = _currentSettings.TtsSpeed;
+            await profileService.SaveProfileAsync(activeProfile);
+        }
 
         string msgFormat = _translationService.GetString("SettingsVM_TTS_Speed");
         await _ttsService.SpeakAsync(string.Format(msgFormat, _currentSettings.TtsSpeed.ToString("F1")), isPriority: true);

@@ -14,7 +14,10 @@ namespace ZendeRio.Application.ViewModels
     {
         private readonly ITranslationService _t;
 
-        [ObservableProperty] private bool _hasCredentials;
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(StatusText))]
+        [NotifyPropertyChangedFor(nameof(AccessibleName))]
+        private bool _hasCredentials;
 
         public LibraryInfo Info { get; }
 

@@ -97,7 +97,7 @@ namespace ZendeRio.Help
                 "O texto é lido em voz alta automaticamente. " +
                 "Para pausar ou retomar, use o segundo botão do scanner, ou Controlo mais Shift mais Espaço. " +
                 "Use as setas esquerda e direita para recuar e avançar no texto. " +
-                "Para marcar a posição atual e voltar a ela mais tarde, prima Controlo mais R.",
+                "Para marcar a posição atual e voltar a ela mais tarde, prima Controlo mais B.",
                 anchor: "dashboard"),
 
             new ManualSection(

@@ -581,6 +581,12 @@ private void SetupNumberBox()
         (App.MainWindow as MainWindow)?.OpenManual("settings");
     }
 
+    // "Atalhos": a mesma ajuda que Ctrl+Shift+H fala.
+    private void BtnHelpShortcuts_Click(object sender, RoutedEventArgs e)
+    {
+        _ = (App.MainWindow as MainWindow)?.AnnounceShortcutsHelpAsync();
+    }
+
     private Button? _activeSidebarBtn;
     private const double ProfileNameGap = 24;
     private const int ProfileNameMinChars = 2;

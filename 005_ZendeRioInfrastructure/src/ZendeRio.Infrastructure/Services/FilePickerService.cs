@@ -6,7 +6,8 @@ namespace ZendeRio.Infrastructure.Services
     /// <summary>
     /// Diálogos de ficheiro/pasta do Windows (FileOpenPicker, FileSavePicker, FolderPicker),
     /// associados à janela principal pelo handle dado em <see cref="Initialize"/>.
-    /// Os pickers do Windows não abrem numa pasta arbitrária: começam em Documentos.
+    /// Os pickers do Windows começam em Documentos; o de gravar é o do Windows App SDK, que abre na pasta
+    /// indicada (a pasta de gravação das Definições).
     /// </summary>
     public class FilePickerService : IFilePickerService
     {
@@ -25,14 +26,14 @@ namespace ZendeRio.Infrastructure.Services
 
         public async Task<string?> PickSaveFileAsync(string suggestedFileName, Dictionary<string, List<string>> fileTypeChoices, string? initialFolder = null)
         {
-            var picker = new FileSavePicker
+            var picker = new Microsoft.Windows.Storage.Pickers.FileSavePicker(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(_windowHandle))
             {
-                SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
-                SuggestedFileName = suggestedFileName
+                SuggestedStartLocation = Microsoft.Windows.Storage.Pickers.PickerLocationId.DocumentsLibrary,
+                SuggestedFileName = suggestedFileName,
+                SuggestedFolder = initialFolder ?? string.Empty
             };
             foreach (var choice in fileTypeChoices)
                 picker.FileTypeChoices.Add(choice.Key, choice.Value);
-            WinRT.Interop.InitializeWithWindow.Initialize(picker, _windowHandle);
 
             var file = await picker.PickSaveFileAsync();
             return file?.Path;

@@ -26,9 +26,11 @@ namespace ZendeRio.Infrastructure.Services
 
         public async Task<IEnumerable<UserProfile>> GetProfilesAsync()
         {
-            // Os predefinidos vêm sempre do código (Ids negativos); da base só os personalizados.
-            var saved = await _persistenceService.GetAllProfilesAsync();
-            return ProfilePresets.GetAllFactoryPresets().Concat(saved.Where(p => !p.IsFactoryPreset)).ToList();
+            // Os predefinidos vêm do código (Ids negativos), ou da base quando foram gravados (letra, contraste...);
+            // da base vêm também os personalizados.
+            var saved = (await _persistenceService.GetAllProfilesAsync()).ToList();
+            return ProfilePresets.GetAllFactoryPresets().Select(preset => saved.FirstOrDefault(p => p.Id == preset.Id) ?? preset)
+                .Concat(saved.Where(p => !p.IsFactoryPreset)).ToList();
         }
 
         public Task SaveProfileAsync(UserProfile profile) => _persistenceService.SaveProfileAsync(profile);
@@ -46,7 +48,11 @@ namespace ZendeRio.Infrastructure.Services
             _activeProfile = profile;
             await _persistenceService.SetActiveProfileIdAsync(profile.Id);
 
-            // Aplica o perfil: as definições passam a ser as dele (SettingsChanged avisa a UI e a voz).
+            // Aplica o perfil: as definições passam a ser as dele (SettingsChanged avisa a UI e a voz);
+            // o que a tabela de perfis não guarda (a IA, a paginação braille) fica como estava.
+            var stored = await _settingsService.LoadSettingsAsync();
+            profile.IsAiEnabled = stored.IsAiEnabled;
+            profile.BraillePagingMode = stored.BraillePagingMode;
             await _settingsService.SaveSettingsAsync(profile);
             _logger?.Log($"[Perfil] Ativo: {profile.Name} (Id {profile.Id})");
         }

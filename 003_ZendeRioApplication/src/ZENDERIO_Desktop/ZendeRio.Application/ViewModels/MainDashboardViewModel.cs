@@ -442,10 +442,9 @@ namespace ZendeRio.Application.ViewModels
         private async Task InitializeAsync()
         {
             await RefreshActiveProfileAsync();
-            await LoadAvailableProfilesAsync();
             
             // load the persisted audio state before any synthesis is requested
-            _ttsService.IsAudioEnabled = ActiveProfile!.IsAudioEnabled;
+            _ttsService.IsAudioEnabled = ActiveProfile?.IsAudioEnabled ?? _ttsService.IsAudioEnabled;
 
             try
             {
@@ -468,11 +467,16 @@ namespace ZendeRio.Application.ViewModels
                 // perfil novo ou mudou: o modo de leitura do perfil
                 ActiveReadingMode = ActiveProfile.IsLineReadingEnabled ? ReadingMode.Line : ReadingMode.Normal;
             }
-            ActiveProfileName = ToInitials(ActiveProfile.Name);
-            ActiveProfileFullName = (ActiveProfile.Name ?? string.Empty).ToUpperInvariant();
+            if (ActiveProfile != null) // no primeiro arranque ainda não há perfil
+            {
+                ActiveProfileName = ToInitials(ActiveProfile.Name);
+                ActiveProfileFullName = (ActiveProfile.Name ?? string.Empty).ToUpperInvariant();
+            }
             UpdateFocusProperties();
             OnPropertyChanged(nameof(IsMuted));
             OnPropertyChanged(nameof(VolumeIconOpacity));
+            // A lista do "Perfil" acompanha os perfis criados noutras páginas.
+            await LoadAvailableProfilesAsync();
         }
 
         private async Task LoadAvailableProfilesAsync()
@@ -512,7 +516,6 @@ namespace ZendeRio.Application.ViewModels
             var refreshed = (await _profileService.GetProfilesAsync()).FirstOrDefault(p => p.Id == selectedProfile.Id) ?? selectedProfile;
             await _profileService.SetActiveProfileAsync(refreshed);
             await RefreshActiveProfileAsync();
-            await LoadAvailableProfilesAsync();
 
             await _ttsService.SpeakAsync(string.Format(_translationService.GetString("Dashboard_TTS_ProfileActivated"), selectedProfile.Name), true);
 

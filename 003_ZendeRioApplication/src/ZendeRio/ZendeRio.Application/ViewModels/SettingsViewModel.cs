@@ -955,6 +955,7 @@ namespace ZendeRio.Application.ViewModels
             DraftProfile.AutoStartTtsAfterScan = true;
 
             EditingProfileName = name;
+            SelectedProfileType = DraftProfile.Type;
             Settings = DraftProfile;
             CurrentWizardStep = 1;
             IsWizardMode = true;
@@ -1072,6 +1073,8 @@ namespace ZendeRio.Application.ViewModels
             {
                 DraftProfile = activeProfile;
                 EditingProfileName = activeProfile.Name;
+                SelectedProfileType = activeProfile.Type;
+                Settings = DraftProfile;
                 IsWizardMode = true;
                 _isNewProfile = false;
                 RefreshPreviewColors();
