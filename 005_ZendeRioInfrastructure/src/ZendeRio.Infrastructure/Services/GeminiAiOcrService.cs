@@ -14,7 +14,7 @@ namespace ZendeRio.Infrastructure.Services
 {
     /// <summary>
     /// OCR por IA: envia a imagem ao modelo configurado em <c>ai_config.json</c> (<see cref="AiConfig"/>:
-    /// endereço, chave, modelo e prompt), ao lado do executável, e devolve o texto reconhecido.
+    /// endereço, chave, modelo e prompt), na pasta local da app (a das definições e dos registos), e devolve o texto reconhecido.
     /// </summary>
     public class GeminiAiOcrService : IAiOcrService
     {
@@ -33,7 +33,8 @@ namespace ZendeRio.Infrastructure.Services
         {
             try
             {
-                var configPath = Path.Combine(AppContext.BaseDirectory, ConfigFileName);
+                // Pasta da app (empacotada) ou LocalApplicationData/ZendeRio, como a base de dados (LogContext)
+                var configPath = Path.Combine(Path.GetDirectoryName(ZendeRio.Core.Diagnostics.LogContext.ResolveLogsFolder())!, ConfigFileName);
                 var config = File.Exists(configPath)
                     ? JsonSerializer.Deserialize(await File.ReadAllTextAsync(configPath, ct), AiConfigJsonContext.Default.AiConfig)
                     : null;
