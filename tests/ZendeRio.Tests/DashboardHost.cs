@@ -41,7 +41,9 @@ internal sealed class TtsDouble : ITtsService
     public bool IsReadingLoaded => false;
     public void Initialize(object mediaElement) { }
     public void TogglePause() { }
-    public void Stop() { }
+    /// <summary>Quantas falas havia em cada Stop.</summary>
+    public List<int> Stops { get; } = new();
+    public void Stop() => Stops.Add(Spoken.Count);
     public void Forward(TimeSpan amount) { }
     public void Rewind(TimeSpan amount) { }
     public void Restart() { }

@@ -31,7 +31,9 @@ internal static class DorinatecaStandIn
 internal sealed class NavigationDouble : INavigationService
 {
     public List<string> Visited { get; } = new();
-    public void NavigateTo(string viewKey, object? parameter = null) => Visited.Add(viewKey);
+    /// <summary>Como o WindowsNavigationService: para a fala antes de navegar.</summary>
+    public ITtsService? Tts { get; set; }
+    public void NavigateTo(string viewKey, object? parameter = null) { Tts?.Stop(); Visited.Add(viewKey); }
     public void GoBack() { }
     public bool CanGoBack => false;
 }
@@ -87,25 +89,28 @@ public class DigitalLibraryBrowserTests
 {
     private readonly MemoryLogger _log = new();
     private readonly NavigationDouble _nav = new();
-    private readonly TtsDouble _tts = new();
+    private TtsDouble _tts = new();
 
-    /// <summary>Como a App: registo com o DorinatecaService, cofre de credenciais e o painel (singleton).</summary>
+    /// <summary>Como a App: registo com o DorinatecaService, cofre de credenciais, o painel (singleton, leitura
+    /// automática como por omissão) e uma só voz, que a navegação para.</summary>
     private async Task<(DigitalLibraryBrowserViewModel Vm, MainDashboardViewModel Dashboard)> OpenAsync()
     {
         var store = new LibraryCredentialStore(_log);
         var registry = new LibraryRegistry(new IDigitalLibraryService[] { await DorinatecaStandIn.NewServiceAsync(store, _log) });
-        var dashboard = new DashboardHost(new UserProfile { AutoStartTtsAfterScan = false }, logger: _log).ViewModel;
+        var host = new DashboardHost(new UserProfile(), logger: _log);
+        var dashboard = host.ViewModel;
+        _nav.Tts = _tts = host.Tts;
         var vm = new DigitalLibraryBrowserViewModel(registry, store, _nav, _tts, new UiThreadDouble(), dashboard);
         await vm.InitializeAsync("dorinateca");
         return (vm, dashboard);
     }
 
-    private async Task<DigitalLibraryBrowserViewModel> LoggedInAsync()
+    private async Task<(DigitalLibraryBrowserViewModel Vm, MainDashboardViewModel Dashboard)> LoggedInAsync()
     {
-        var (vm, _) = await OpenAsync();
+        var (vm, dashboard) = await OpenAsync();
         (vm.Identifier, vm.Password) = (DorinatecaStubServer.TestUser, DorinatecaStubServer.TestPassword);
         await vm.LoginCommand.ExecuteAsync(null);
-        return vm;
+        return (vm, dashboard);
     }
 
     [Fact]
@@ -135,6 +140,27 @@ public class DigitalLibraryBrowserTests
     }
 
     [Fact]
+    public async Task A_second_book_replaces_the_first_and_its_reading_is_not_stopped()
+    {
+        var (vm, dashboard) = await LoggedInAsync();
+        foreach (var title in new[] { "Dom Casmurro", "Iracema" })
+        {
+            (vm.SelectedSearchField, vm.SearchQuery) = (SearchField.Title, title);
+            await vm.SearchCommand.ExecuteAsync(null);
+            vm.SelectBookCommand.Execute(vm.SearchResults.Single());
+            await vm.ImportCommand.ExecuteAsync(null);
+        }
+
+        Assert.Equal(("Iracema", 1), (dashboard.DocumentTitle, dashboard.SessionPages.Count));
+        Assert.DoesNotContain("Uma noite destas", dashboard.RecognizedText);
+        // A leitura de Iracema começa no início e nenhuma paragem da fala vem depois dela.
+        int reading = _tts.Spoken.FindLastIndex(s => !s.IsPriority);
+        Assert.Equal(0, _tts.Spoken[reading].Offset);
+        Assert.Contains("Verdes mares bravios", _tts.Spoken[reading].Text);
+        Assert.All(_tts.Stops, spokenBefore => Assert.True(spokenBefore <= reading));
+    }
+
+    [Fact]
     public async Task A_wrong_password_stays_on_login_and_says_why()
     {
         var (vm, _) = await OpenAsync();
@@ -151,7 +177,7 @@ public class DigitalLibraryBrowserTests
     [InlineData("Livro que não existe", "DigLibBrowser_Msg_NoResults", 1)]
     public async Task An_empty_query_or_a_search_without_results_warns_and_lists_nothing(string query, string warning, int totalPages)
     {
-        var vm = await LoggedInAsync();
+        var (vm, _) = await LoggedInAsync();
         vm.SearchQuery = query;
         await vm.SearchCommand.ExecuteAsync(null);
 

@@ -225,7 +225,7 @@ namespace ZendeRio.Application.ViewModels
         [RelayCommand]
         private void BackToSearch() => CurrentState = BrowserState.Search;
 
-        /// <summary>Descarrega o livro no formato escolhido, importa-o no painel e vai para o painel.</summary>
+        /// <summary>Descarrega o livro no formato escolhido, vai para o painel e importa-o lá, no lugar do documento.</summary>
         [RelayCommand]
         private async Task ImportAsync()
         {
@@ -236,10 +236,13 @@ namespace ZendeRio.Application.ViewModels
             {
                 await _ttsService.SpeakAsync(string.Format(_translationService.GetString("DigLibBrowser_TTS_Downloading"), SelectedBook.Title), true);
                 var path = await _library.DownloadAndExtractAsync(SelectedBook, SelectedFormat, new Progress<double>(p => DownloadProgress = p * 100), CancellationToken.None);
-                // O caminho é o ncc.html ou o .epub: o título da leitura vem do livro (o painel só o define se ainda não existir).
-                if (string.IsNullOrEmpty(_dashboard.DocumentTitle)) _dashboard.DocumentTitle = SelectedBook.Title;
-                await _dashboard.ImportFromPathAsync(path);
+                // Primeiro o painel: navegar interrompe a fala, e a importação começa a leitura.
                 _navigationService.NavigateTo("dashboard");
+                // O livro substitui o documento (como a importação do painel depois da confirmação); o caminho é o
+                // ncc.html ou o .epub, por isso o título da leitura vem do livro.
+                _dashboard.ClearDocument();
+                _dashboard.DocumentTitle = SelectedBook.Title;
+                await _dashboard.ImportFromPathAsync(path);
             }
             catch (Exception ex)
             {

@@ -644,7 +644,7 @@ namespace ZendeRio.Application.ViewModels
             await OpenImport();
         }
 
-        private void ClearDocument()
+        internal void ClearDocument()
         {
             ResetReadingState();
             _navResumeState = null;
