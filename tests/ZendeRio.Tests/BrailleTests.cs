@@ -133,6 +133,17 @@ public class BrailleTests
     }
 
     [Theory]
+    [InlineData(0)]
+    [InlineData(3)]
+    public void A_routing_key_press_parses_to_cursor_router_with_its_cell(byte cell)
+    {
+        // Botão de routing premido (a2 bit 0) na fila de células (a3 = 0), a1 = célula.
+        var inputs = new List<BrailleInputEventArgs>();
+        FocusPacketParser.ProcessSinglePacket(new byte[] { FocusPacketParser.PKT_BUTTON, cell, 1, 0 }, inputs.Add);
+        Assert.Equal((BrailleKey.CursorRouter, (int)cell), (Assert.Single(inputs).Key, inputs[0].CellIndex));
+    }
+
+    [Theory]
     [InlineData(new[] { BrailleKey.Space, BrailleKey.Dot1, BrailleKey.Dot3 }, BrailleCommand.ReadCurrentLine)] // acorde: espaço + 1-3
     [InlineData(new[] { BrailleKey.Dot1, BrailleKey.Dot3 }, BrailleCommand.None)]                             // sem espaço não é acorde
     [InlineData(new[] { BrailleKey.Dot8 }, BrailleCommand.NextPage)]

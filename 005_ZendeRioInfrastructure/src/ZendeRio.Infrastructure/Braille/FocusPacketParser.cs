@@ -227,13 +227,8 @@ public static class FocusPacketParser
             return;
         }
 
-        // opA = id do botão (0 = esquerda, 1 = direita); demais ids seguem com o valor.
-        if (opA == 0)
-            onInput(new BrailleInputEventArgs(BrailleKey.EnterLeft, true, -1, null));
-        else if (opA == 1)
-            onInput(new BrailleInputEventArgs(BrailleKey.EnterRight, true, -1, null));
-        else
-            onInput(new BrailleInputEventArgs(BrailleKey.Wheel, true, opA, null));
+        // Senão é um botão de routing: opA = célula, a contar de 0 (descrição pública do protocolo Focus).
+        onInput(new BrailleInputEventArgs(BrailleKey.CursorRouter, true, opA, null));
     }
 
     private static void ParseExtKeyPacket(byte[] packet, Action<BrailleInputEventArgs> onInput)
