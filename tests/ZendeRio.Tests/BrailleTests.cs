@@ -144,6 +144,23 @@ public class BrailleTests
     }
 
     [Theory]
+    [InlineData(BrailleKey.PanLeft)]
+    [InlineData(BrailleKey.PanRight)]
+    [InlineData(BrailleKey.Panel0)]
+    [InlineData(BrailleKey.Dot8)]
+    public async Task The_pan_and_page_keys_give_commands_the_main_window_handles(BrailleKey key)
+    {
+        var processor = new BrailleCommandProcessor();
+        var command = new TaskCompletionSource<BrailleCommand>();
+        processor.CommandExecuted += (_, c) => command.TrySetResult(c);
+        processor.ProcessInput(new BrailleInputEventArgs(key));
+
+        // MainWindow.xaml.cs não compila aqui: o switch de BrailleCommandProcessor_CommandExecuted tem de ter o caso.
+        var mainWindow = File.ReadAllText(Path.Combine(XamlBindingTests.Src004, "ZendeRio", "MainWindow.xaml.cs"));
+        Assert.Contains($"case BrailleCommand.{await command.Task.WaitAsync(TimeSpan.FromSeconds(5))}:", mainWindow);
+    }
+
+    [Theory]
     [InlineData(new[] { BrailleKey.Space, BrailleKey.Dot1, BrailleKey.Dot3 }, BrailleCommand.ReadCurrentLine)] // acorde: espaço + 1-3
     [InlineData(new[] { BrailleKey.Dot1, BrailleKey.Dot3 }, BrailleCommand.None)]                             // sem espaço não é acorde
     [InlineData(new[] { BrailleKey.Dot8 }, BrailleCommand.NextPage)]

@@ -10,7 +10,7 @@ namespace ZendeRio.Tests;
 public class XamlBindingTests
 {
     private static readonly string Root = FindRoot();
-    private static readonly string Src004 = Path.Combine(Root, "004_ZendeRio", "src");
+    internal static readonly string Src004 = Path.Combine(Root, "004_ZendeRio", "src");
     private static readonly string Src003 = Path.Combine(Root, "003_ZendeRioApplication");
 
     private static string FindRoot()

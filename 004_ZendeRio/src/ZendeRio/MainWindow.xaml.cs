@@ -767,12 +767,21 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
                     await _ttsService.RepeatPageAsync();
                     break;
 
-                case BrailleCommand.Retry:
+                case BrailleCommand.NextTextUnit:
                     _ = PanAndPauseReadingAsync(forward: true);
                     break;
 
-                case BrailleCommand.NavigateBack:
+                case BrailleCommand.PreviousTextUnit:
                     _ = PanAndPauseReadingAsync(forward: false);
+                    break;
+
+                // Páginas do documento: a navegação de páginas do painel.
+                case BrailleCommand.NextPage:
+                    App.GetService<MainDashboardViewModel>()?.NextPageCommand.Execute(null);
+                    break;
+
+                case BrailleCommand.PreviousPage:
+                    App.GetService<MainDashboardViewModel>()?.PreviousPageCommand.Execute(null);
                     break;
             }
         });
