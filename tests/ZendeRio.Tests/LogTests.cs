@@ -33,7 +33,7 @@ public class LogTests
     public async Task The_log_folders_are_zipped_for_support()
     {
         var mark = Guid.NewGuid().ToString("N");
-        Logger.LogError($"para o suporte {mark}");
+        Logger.Log($"para o suporte {mark}"); // com buffer e sem Flush: a exportação tem de o pôr no disco
         var destination = Path.Combine(Path.GetTempPath(), $"zenderio_logs_{Guid.NewGuid():N}");
 
         var zipPath = await new LogArchiveService(Logger).CreateZipAsync(destination);

@@ -31,6 +31,8 @@ namespace ZendeRio.Infrastructure.Services
                     var fileName = $"ZendeRio-Logs-{DateTime.Now:yyyyMMdd-HHmmss}.zip";
                     var zipPath = Path.Combine(destinationFolder, fileName);
 
+                    // O log da aplicação escreve com buffer: as últimas linhas têm de ir para o disco antes do .zip.
+                    _logger.Flush();
                     using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
                     {
                         AddTextEntry(zip, "manifest.txt", BuildManifest());
