@@ -650,7 +650,7 @@ namespace ZendeRio.Application.ViewModels
             await OpenImport();
         }
 
-        private void ClearDocument()
+        internal void ClearDocument()
         {
             ResetReadingState();
             _navResumeState = null;
