@@ -37,7 +37,7 @@ namespace ZendeRio.Application.ViewModels
         [ObservableProperty] private string _identifierLabel = string.Empty;
         [ObservableProperty] private string _identifier = string.Empty;
         [ObservableProperty] private string _password = string.Empty;
-        [ObservableProperty] private bool _rememberCredentials;
+        [ObservableProperty] private bool? _rememberCredentials; // bool? como o CheckBox.IsChecked (x:Bind TwoWay)
         [ObservableProperty] private string _loginErrorMessage = string.Empty;
 
         [ObservableProperty]
@@ -141,7 +141,7 @@ namespace ZendeRio.Application.ViewModels
                 }
 
                 // O serviço guarda as credenciais no login; sem "Salvar credenciais" esquecem-se (a sessão fica em memória).
-                if (!RememberCredentials)
+                if (RememberCredentials != true)
                     await _credentials.DeleteAsync(_library.Info.Id, CancellationToken.None);
                 CurrentState = BrowserState.Search;
             }
