@@ -53,7 +53,6 @@ public enum BrailleCommand
     ToggleExitWithoutSaving = 47,
     PreviousLine = 48,
     NextLine = 49,
-    // Tratados pela MainWindow (repetir a página, avançar de novo na linha braille).
+    // Tratado pela MainWindow (repetir a página).
     RepeatPage = 50,
-    Retry = 51,
 }
