@@ -12,6 +12,7 @@ public class ScannerButtonTests
 {
     [Theory]
     [InlineData(ScannerChainTests.Guid, ScannerButton.Button1_ScanAndRead)]
+    [InlineData("{FC4767C1-C8B3-48A2-9CFA-2E90CB3D3590}", ScannerButton.Button2_PausePlay)] // WIA_EVENT_SCAN_IMAGE2
     [InlineData("{C00EB793-8C6E-11D2-977A-0000F87A926F}", ScannerButton.Unknown)] // SCAN_FAX_IMAGE: sem botão conhecido
     public async Task A_scanner_button_goes_from_the_trigger_through_the_service_to_the_app(string eventGuid, ScannerButton expected)
     {

@@ -27,6 +27,9 @@ namespace ZendeRio.Infrastructure.Services
         {
             ["{A6C5A715-8C6E-11D2-977A-0000F87A926F}"] = ScannerButton.Button1_ScanAndRead, // WIA_EVENT_SCAN_IMAGE
             ["{9D095B89-37D6-4877-AFED-62A297DC6DBE}"] = ScannerButton.Button1_ScanAndRead, // WIA_EVENT_SCAN_OCR_IMAGE
+            ["{FC4767C1-C8B3-48A2-9CFA-2E90CB3D3590}"] = ScannerButton.Button2_PausePlay,   // WIA_EVENT_SCAN_IMAGE2
+            ["{154E27BE-B617-4653-ACC5-0FD7BD4C65CE}"] = ScannerButton.Button3_Save,        // WIA_EVENT_SCAN_IMAGE3
+            ["{A65B704A-7F3C-4447-A75D-8A26DFCA1FDF}"] = ScannerButton.Button4_Print,       // WIA_EVENT_SCAN_IMAGE4
             ["{B441F425-8C6E-11D2-977A-0000F87A926F}"] = ScannerButton.Button5_Custom,      // WIA_EVENT_SCAN_PRINT_IMAGE → Braille
         };
 
