@@ -456,8 +456,8 @@ namespace ZendeRio.ScannerService
             var authSid = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
             var systemSid = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
 
-            ps.AddAccessRule(new PipeAccessRule(sddl, PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance, AccessControlType.Allow));
-            ps.AddAccessRule(new PipeAccessRule(authSid, PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance, AccessControlType.Allow));
+            ps.AddAccessRule(new PipeAccessRule(sddl, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            ps.AddAccessRule(new PipeAccessRule(authSid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             ps.AddAccessRule(new PipeAccessRule(systemSid, PipeAccessRights.FullControl, AccessControlType.Allow));
 
             return ps;
