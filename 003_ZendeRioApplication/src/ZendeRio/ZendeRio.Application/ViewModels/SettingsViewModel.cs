@@ -854,6 +854,21 @@ namespace ZendeRio.Application.ViewModels
         public ColorContrastPreset SelectedContrastProfile => Settings.ContrastCycle[EditingContrastIndex];
 
         private int _editingContrastIndex;
+        private ColorContrastPreset? _subscribedContrastProfile;
+
+        private void AttachContrastProfileHandler()
+        {
+            var current = SelectedContrastProfile;
+            if (_subscribedContrastProfile != null)
+                _subscribedContrastProfile.PropertyChanged -= OnContrastProfileChanged;
+            if (current != null)
+            {
+                current.PropertyChanged -= OnContrastProfileChanged;
+                current.PropertyChanged += OnContrastProfileChanged;
+            }
+            _subscribedContrastProfile = current;
+        }
+
         public int EditingContrastIndex
         {
             get => _editingContrastIndex;
@@ -1132,6 +1147,7 @@ namespace ZendeRio.Application.ViewModels
 
         private void RefreshPreviewColors()
         {
+            AttachContrastProfileHandler();
             OnPropertyChanged(nameof(SelectedContrastProfile));
             OnPropertyChanged(nameof(PreviewHighlightBG));
             OnPropertyChanged(nameof(PreviewHighlightFG));
