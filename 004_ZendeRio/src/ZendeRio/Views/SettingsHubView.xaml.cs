@@ -552,6 +552,7 @@ private void SetupNumberBox()
  _suppressThemeApply = false;
                 if (param == "create")
                 {
+                    _suppressFocusTts = false;
                     StartCreateProfile_Click(this, new RoutedEventArgs()); ZendeRio.Core.Diagnostics.PerfLog.EndSection("Deferred LoadSettingsAsync (create path)", __sw2);
                     return;
                 }
