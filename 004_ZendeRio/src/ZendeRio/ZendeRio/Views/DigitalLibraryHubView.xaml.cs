@@ -107,7 +107,8 @@ namespace ZendeRio.Views
             }
 
             // Fala o aviso
-            await _ttsService.SpeakAsync(textToSpeak, true);
+            if (!_accessibility.IsScreenReaderActive)
+                await _ttsService.SpeakAsync(textToSpeak, true);
 
             // 2. FOCO AUTOMÁTICO NA LISTA
             if (count > 0)
