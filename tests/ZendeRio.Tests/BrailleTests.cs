@@ -100,8 +100,10 @@ public class BrailleTests
         await controller.ShowAnnouncementAsync("Pausa");
         Assert.Equal(-1, controller.GetTextOffsetForCell(0));
         Assert.True(await controller.GoToCharIndexAsync(16)); // "segunda"
+        await controller.ShowAnnouncementAsync("Pausa");
+        Assert.True(await controller.GoToCharIndexAsync(24)); // "linha", na mesma página
 
-        Assert.Equal(new[] { "primeira linha", "Pausa", "segunda linha" }, display.Shown);
+        Assert.Equal(new[] { "primeira linha", "Pausa", "segunda linha", "Pausa", "segunda linha" }, display.Shown);
         Assert.Equal(15 + 2, controller.GetTextOffsetForCell(2));
         Assert.Equal(-1, controller.GetTextOffsetForCell(13)); // para lá do texto da página
     }

@@ -120,7 +120,7 @@ public class BrailleDisplayController
     /// Força navegação ao chunk que contém <paramref name="charIndex"/>. Usado quando
     /// o reader player avança via TTS e queremos que o display acompanhe.
     /// Um anúncio em curso é descartado e o documento restaurado.
-    /// No-op se já está na página correcta.
+    /// No-op se já está na página correcta e não há anúncio em curso.
     /// </summary>
     public async Task<bool> GoToCharIndexAsync(int charIndex)
     {
@@ -130,11 +130,15 @@ public class BrailleDisplayController
         await _renderLock.WaitAsync();
         try
         {
+            bool restored = false;
             if (_isShowingAnnouncement)
+            {
                 RestoreDocumentNoLock();
+                restored = true;
+            }
 
             int target = FindPageForCharIndexNoLock(charIndex);
-            if (target < 0 || target == _currentPage) return false;
+            if (!restored && (target < 0 || target == _currentPage)) return false;
 
             _currentPage = target;
             moved = true;
