@@ -83,6 +83,7 @@ public class BrailleTests
     [InlineData(BraillePagingMode.FillLine, "abc defgh ij", 5, "abc d|efgh |ij")]
     [InlineData(BraillePagingMode.WordBoundary, "abc defgh ij", 5, "abc|defgh|ij")]
     [InlineData(BraillePagingMode.WordBoundary, "a abcdefghijkl b", 5, "a|abcde|fghij|kl|b")] // palavra maior que a linha
+    [InlineData(BraillePagingMode.WordBoundary, "ab  c\td", 5, "ab  c|d")] // separadores como no texto
     public void The_pager_cuts_lines_and_keeps_each_page_offset_in_the_source(BraillePagingMode mode, string text, int cells, string expected)
     {
         var pages = BrailleTextPager.Paginate(text, cells, mode);

@@ -101,11 +101,11 @@ public static class BrailleTextPager
                 continue;
             }
 
-            int needed = window.Length == 0 ? wordLen : window.Length + 1 + wordLen;
+            int needed = window.Length == 0 ? wordLen : wordStart + wordLen - windowStart;
             if (needed <= cellCount)
             {
                 if (window.Length == 0) windowStart = wordStart;
-                else window.Append(' ');
+                else window.Append(text, windowStart + window.Length, wordStart - windowStart - window.Length);
                 window.Append(word);
             }
             else
