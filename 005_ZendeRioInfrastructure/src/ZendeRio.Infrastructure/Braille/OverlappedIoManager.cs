@@ -31,6 +31,9 @@ public class OverlappedIoManager : IDisposable
         nint lpOverlapped,
         IOCompletionCallback lpCompletionRoutine);
 
+    [DllImport("kernel32.dll", EntryPoint = "CancelIoEx", SetLastError = true)]
+    private static extern bool CancelIoEx(SafeFileHandle hFile, nint lpOverlapped);
+
     [DllImport("kernel32.dll", EntryPoint = "SleepEx", SetLastError = true)]
     private static extern uint SleepEx(uint dwMilliseconds, bool bAlertable);
 
@@ -58,10 +61,14 @@ public class OverlappedIoManager : IDisposable
     public void Stop()
     {
         _isRunning = false;
+        if (_handle != null && !_handle.IsClosed)
+        {
+            CancelIoEx(_handle, 0);
+        }
         // Aguarda a thread de alertable IO encerrar (timeout de 500ms para segurança)
         if (_workerThread != null && _workerThread.IsAlive)
         {
-            _workerThread.Join(500);
+            if (!_workerThread.Join(500)) return;
         }
         FreeHandles();
     }
