@@ -175,8 +175,8 @@ namespace ZendeRio.Infrastructure.Persistence
                 AddColumnIfMissing("Profiles", "NavigationUnit",           "INTEGER DEFAULT 0");
                 AddColumnIfMissing("Profiles", "IsVisualSpeedSyncedWithVoice", "INTEGER DEFAULT 1");
                 AddColumnIfMissing("Profiles", "ManualVisualSpeed",            "REAL DEFAULT 1.0");
-                AddColumnIfMissing("Profiles", "FocusApertureVertical",        "INTEGER DEFAULT 30");
-                AddColumnIfMissing("Profiles", "FocusApertureHorizontal",      "INTEGER DEFAULT 100");
+                AddColumnIfMissing("Profiles", "FocusCurtainApertureVertical",   "INTEGER DEFAULT 30");
+                AddColumnIfMissing("Profiles", "FocusCurtainApertureHorizontal", "INTEGER DEFAULT 100");
                 AddColumnIfMissing("Profiles", "GuideLineMode",                "INTEGER DEFAULT 0");
                 AddColumnIfMissing("Profiles", "GuideLineThickness",           "REAL DEFAULT 3.0");
                 AddColumnIfMissing("Profiles", "GuideLineVerticalPosition",    "REAL DEFAULT 0.5");
