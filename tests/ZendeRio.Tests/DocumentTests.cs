@@ -57,10 +57,16 @@ public class DocumentTests
     [InlineData("2.02", "Capítulo 1:1:Capítulo 1\nEra uma vez.|Secção 1.1:2:Secção 1.1\nFim & início.")]
     [InlineData("2.02.zip", "Capítulo 1:1:Capítulo 1\nEra uma vez.|Secção 1.1:2:Secção 1.1\nFim & início.")]
     [InlineData("3", "Capítulo 1:1:Capítulo 1\nEra uma vez.\nFim & início.")]
+    [InlineData("3 latin-1", "Capítulo 1:1:Capítulo 1\nEra uma vez.\nFim & início.")]
     public async Task A_DAISY_book_in_a_folder_or_zip_is_read_chapter_by_chapter(string kind, string expected)
     {
         var daisy = new DaisyService(Log);
         var path = kind switch { "2.02" => Daisy202(), "2.02.zip" => Zip(Daisy202()), _ => Daisy3() };
+        if (kind == "3 latin-1")
+        {
+            var xml = Path.Combine(path, "livro.xml");
+            File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>" + File.ReadAllText(xml), System.Text.Encoding.Latin1);
+        }
 
         Assert.True(await daisy.IsDaisyPathAsync(path));
         var chapters = await daisy.ExtractChaptersAsync(path);

@@ -436,10 +436,12 @@ public class DaisyService : IDaisyService
                 var e = allElems[i2];
                 // só os "raiz" do intervalo: nenhum ancestral é este startEl
                 if (IsDescendantOf(e, startEl)) continue;
+                int skip = e.Descendants().Count();
+                // contém o início do próximo capítulo: desce para os filhos
+                if (i2 + skip >= end) continue;
                 sb.Append(BlockText(e));
                 sb.Append('\n');
                 // salta as subárvores do elemento atual (já incluídas via Value dele)
-                int skip = e.Descendants().Count();
                 i2 += skip;
             }
 
@@ -513,7 +515,7 @@ public class DaisyService : IDaisyService
     /// </summary>
     private static XDocument LoadXmlTolerant(string path)
     {
-        var raw = File.ReadAllText(path);
+        var raw = File.ReadAllText(path, DetectEncoding(path));
         raw = Regex.Replace(raw, @"<!DOCTYPE[^>]*>", string.Empty, RegexOptions.IgnoreCase);
 
         var settings = new XmlReaderSettings
