@@ -136,7 +136,7 @@ namespace ZendeRio.Infrastructure.Services
             var dialog = new ContentDialog
             {
                 Title = titlePanel,
-                Content = new StackPanel { Width = 500, Padding = new Thickness(0, 10, 0, 20), Children = { textBox } },
+                Content = new StackPanel { Width = 500, Padding = new Thickness(0, 10, 0, 20), Children = { new TextBlock { Text = message, FontSize = 20, FontWeight = Microsoft.UI.Text.FontWeights.Medium, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 10, 0, 0) }, textBox } },
                 PrimaryButtonText = confirmText.ToUpper(),
                 CloseButtonText = cancelText.ToUpper(),
                 DefaultButton = ContentDialogButton.Primary,
