@@ -257,6 +257,7 @@ namespace ZendeRio.Infrastructure.Services
                         // Se houve rotação, grava a imagem já orientada para coincidir com as coordenadas do texto.
                         if (appliedRotation != BitmapRotation.None && bitmapToUse != null)
                         {
+                            stream.Dispose();
                             await SaveSoftwareBitmapToFileAsync(bitmapToUse, imagePath);
                             _logger.Log($"[OCR Structured] Imagem rodada gravada em '{imagePath}'.");
                         }
@@ -506,7 +507,7 @@ namespace ZendeRio.Infrastructure.Services
             paragraph.Range.End = globalOffset + text.Length;
 
             // Separar em frases (simplificado: por ponto, exclamação ou interrogação)
-            var sentenceMatches = Regex.Matches(text, @"[^.!?]+[.!?]*");
+            var sentenceMatches = Regex.Matches(text, @".+?(?:[.!?]+(?=\s|$)|$)");
             
             int wordIndex = 0;
             foreach (Match sentMatch in sentenceMatches)
