@@ -210,10 +210,25 @@ namespace ZendeRio.Infrastructure.Services
                         if (!hasImage)
                         {
                             page.Size = PdfSharp.PageSize.A4;
-                            using var gfx2 = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
+                            var gfx2 = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
                             var font2 = new PdfSharp.Drawing.XFont("Arial", 12, PdfSharp.Drawing.XFontStyleEx.Regular);
-                            DrawWrappedText(gfx2, pageText, font2, PdfSharp.Drawing.XBrushes.Black,
-                                50, 50, page.Width.Point - 100, page.Height.Point - 50);
+                            double lineHeight2 = font2.GetHeight() * 1.2;
+                            double y2 = 50;
+                            foreach (var line in WrapLines(gfx2, pageText, font2, page.Width.Point - 100))
+                            {
+                                if (y2 + lineHeight2 > page.Height.Point - 50)
+                                {
+                                    gfx2.Dispose();
+                                    page = document.AddPage();
+                                    page.Size = PdfSharp.PageSize.A4;
+                                    gfx2 = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
+                                    y2 = 50;
+                                }
+                                if (line.Length > 0)
+                                    gfx2.DrawString(line, font2, PdfSharp.Drawing.XBrushes.Black, 50, y2, PdfSharp.Drawing.XStringFormats.TopLeft);
+                                y2 += lineHeight2;
+                            }
+                            gfx2.Dispose();
                             textOnlyCount++;
                             continue;
                         }
@@ -335,6 +350,29 @@ namespace ZendeRio.Infrastructure.Services
                 }
             }
             return y;
+        }
+
+        /// <summary>Divide o texto em linhas que cabem na largura indicada.</summary>
+        private static List<string> WrapLines(PdfSharp.Drawing.XGraphics gfx, string text, PdfSharp.Drawing.XFont font, double width)
+        {
+            var lines = new List<string>();
+            foreach (var paragraph in (text ?? string.Empty).Replace("\r\n", "\n").Replace("\r", "\n").Split('\n'))
+            {
+                var current = new System.Text.StringBuilder();
+                foreach (var word in paragraph.Split(' '))
+                {
+                    var candidate = current.Length == 0 ? word : current + " " + word;
+                    if (gfx.MeasureString(candidate, font).Width > width && current.Length > 0)
+                    {
+                        lines.Add(current.ToString());
+                        current.Clear();
+                    }
+                    if (current.Length > 0) current.Append(' ');
+                    current.Append(word);
+                }
+                if (current.Length > 0 || paragraph.Length == 0) lines.Add(current.ToString());
+            }
+            return lines;
         }
 
         /// <summary>Estima se o texto (com quebras de linha) cabe numa área.</summary>
