@@ -28,6 +28,7 @@ namespace ZendeRio.Infrastructure.Braille
         private string _detectedModel = "Focus 14 Blue";
         private int _cellCount = 14;
         private string? _targetBluetoothAddressHex;
+        private string? _targetDeviceId;
         private readonly IBrailleTranslator _translator;
 
         public event EventHandler<BrailleInputEventArgs>? InputReceived;
@@ -102,6 +103,7 @@ namespace ZendeRio.Infrastructure.Braille
 
             BrailleLog.Log($"[Focus14BT] >>> FOCUS BT DETETADA: '{args.Name}' MAC={addrHex}");
             _targetBluetoothAddressHex = addrHex;
+            _targetDeviceId = args.Id;
 
             // Arranca o loop de persistência se ainda não está. Ele tenta conectar até conseguir.
             if (_reconnectTask == null || _reconnectTask.IsCompleted)
@@ -116,7 +118,7 @@ namespace ZendeRio.Infrastructure.Braille
             try
             {
                 BrailleLog.Log($"[Focus14BT] Watcher.Removed: id='{args.Id}'");
-                if (_targetBluetoothAddressHex != null && _isConnected)
+                if (_targetBluetoothAddressHex != null && _isConnected && args.Id == _targetDeviceId)
                 {
                     await DisconnectAsync();
                     _targetBluetoothAddressHex = null;
@@ -226,6 +228,7 @@ namespace ZendeRio.Infrastructure.Braille
                 var bThDevice = await BluetoothDevice.FromIdAsync(device.Id);
                 if (bThDevice == null) return false;
                 _targetBluetoothAddressHex = bThDevice.BluetoothAddress.ToString("X12");
+                _targetDeviceId = device.Id;
                 bThDevice.Dispose();
             }
 
