@@ -48,7 +48,7 @@ public class PageNavigationStructure
 
                 foreach (var token in tokens)
                 {
-                    var rel = sentenceText.IndexOf(token, searchFrom);
+                    var rel = match.Value.IndexOf(token, searchFrom);
                     if (rel < 0) continue;
 
                     sentence.Words.Add(new WordNode
@@ -199,7 +199,7 @@ public static class PlainTextStructureBuilder
             var cursor = 0;
             foreach (var tok in tokens)
             {
-                var rel = s.IndexOf(tok, cursor);
+                var rel = m.Value.IndexOf(tok, cursor);
                 if (rel < 0) continue;
 
                 sentence.Words.Add(new WordNode
