@@ -110,10 +110,19 @@ namespace ZendeRio.Core.Models
             bool isAiEnabled = IsAiEnabled == other.IsAiEnabled;
             bool braille = BrailleLanguage == other.BrailleLanguage && BrailleDotMode == other.BrailleDotMode;
             bool autoStart = AutoStartTtsAfterScan == other.AutoStartTtsAfterScan;
+            bool fontFamily = FontFamily == other.FontFamily;
+            bool highlight = HighlightOutlineColor == other.HighlightOutlineColor && HighlightTextColor == other.HighlightTextColor;
+            bool repetition = IsTextRepetitionEnabled == other.IsTextRepetitionEnabled && TextRepetitionCount == other.TextRepetitionCount
+                && TextRepetitionGuideWord == other.TextRepetitionGuideWord && TextRepetitionByWord == other.TextRepetitionByWord;
+            bool delays = IsWordDelayEnabled == other.IsWordDelayEnabled && Math.Abs(WordDelay - other.WordDelay) < 0.01
+                && IsSentenceDelayEnabled == other.IsSentenceDelayEnabled && Math.Abs(SentenceDelay - other.SentenceDelay) < 0.01;
+            bool ocrLanguage = OcrLanguage == other.OcrLanguage;
+            bool curtainMode = FocusCurtainMode == other.FocusCurtainMode;
 
             return audio && speed && voice && uiFont && readingFont && matrixFilter
                 && isLineReading && refLineEnabled && syllabic && spacing && curtainHMasks && blockMode && nav && visualSpeed
-                && guideLine && printers && savePath && theme && isAiEnabled && braille && autoStart;
+                && guideLine && printers && savePath && theme && isAiEnabled && braille && autoStart
+                && fontFamily && highlight && repetition && delays && ocrLanguage && curtainMode;
         }
 
         public UserSettings Clone()
