@@ -626,7 +626,7 @@ namespace ZendeRio
                 return dialog;
             });
 
-            // In-memory bookmark store (Phase 9.2). Lifetime = app session; restart clears.
+            // In-memory bookmark store. Lifetime = app session; restart clears.
             services.AddSingleton<IBookmarkService, InMemoryBookmarkService>();
 
             // Bookmark navigation audio cue.

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace ZendeRio.Application.ViewModels
 {
-    /// <summary>Hub de bibliotecas digitais — lista todos os serviços gratuitos disponíveis. Issue #59 / WBS 4.3.1.</summary>
+    /// <summary>Hub de bibliotecas digitais — lista todos os serviços gratuitos disponíveis.</summary>
     public partial class DigitalLibraryHubViewModel : ObservableObject
     {
         private readonly ILibraryRegistry _registry;
@@ -38,7 +38,7 @@ namespace ZendeRio.Application.ViewModels
             var lib = _registry.GetById(libraryId);
             if (lib is null) return;
 
-            // Issue #70 / WBS 4.9.4: TTS
+            // TTS
             var bgTask = Task.Run(() => _ttsService.SpeakAsync(string.Format(_translationService.GetString("DigLib_TTS_OpeningLib"), lib.Info.DisplayName)));
             
             _navigationService.NavigateTo("library_browser", libraryId);

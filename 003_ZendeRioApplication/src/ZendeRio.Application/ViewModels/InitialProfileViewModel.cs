@@ -15,7 +15,7 @@ namespace ZendeRio.Application.ViewModels
         public string Name { get; set; } = string.Empty;
     }
 
-    /// <summary>Seleção inicial de perfil (#75/#76).</summary>
+    /// <summary>Seleção inicial de perfil.</summary>
     public partial class InitialProfileViewModel : ObservableObject
     {
         private readonly ISettingsService _settingsService;
@@ -118,7 +118,7 @@ namespace ZendeRio.Application.ViewModels
             await _profileService.SetActiveProfileAsync(profile);
             _ttsService.IsAudioEnabled = profile.IsAudioEnabled;
 
-            // Issue #87 / WBS 4.12.9: Anuncia ativação do perfil via TTS — fire-and-forget via Task.Run para UI ficar livre.
+            // Anuncia ativação do perfil via TTS — fire-and-forget via Task.Run para UI ficar livre.
             // Falhas do TTS não podem propagar — o try/catch envolve a cadeia inteira.
             _ = System.Threading.Tasks.Task.Run(async () =>
             {
@@ -145,7 +145,7 @@ namespace ZendeRio.Application.ViewModels
         [RelayCommand]
         private void CreateProfile()
         {
-            // Issue #78: Navega para a tela de criação de perfil
+            // Navega para a tela de criação de perfil
             _navigationService.NavigateTo("settings", "create");
         }
     }

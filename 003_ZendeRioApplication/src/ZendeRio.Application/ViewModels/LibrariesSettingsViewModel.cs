@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace ZendeRio.Application.ViewModels
 {
-    /// <summary>Item por biblioteca na tela de configurações de acesso. Issue #62 / WBS 4.5.2.</summary>
+    /// <summary>Item por biblioteca na tela de configurações de acesso.</summary>
     public partial class LibraryAccountItem : ObservableObject
     {
         private readonly ITranslationService _t;
@@ -107,7 +107,7 @@ namespace ZendeRio.Application.ViewModels
             if (item is not null) item.HasCredentials = false;
 
             var nome = item?.Info.DisplayName ?? id;
-            // Issue #70 / WBS 4.9.4: TTS
+            // TTS
             var bgTask = Task.Run(() => _ttsService.SpeakAsync(string.Format(_translationService.GetString("LibSettings_TTS_CredsForgotten"), nome)));
         }
 

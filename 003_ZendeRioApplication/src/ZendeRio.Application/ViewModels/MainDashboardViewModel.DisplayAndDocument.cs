@@ -16,7 +16,7 @@ namespace ZendeRio.Application.ViewModels
     {
         private int _continuousReadingPageIndex = -1;
 
-        // Fase C.15.4 — cursor de navegação durante leitura contínua.
+        // Cursor de navegação durante leitura contínua.
         private volatile int _navCursor = -1;
 
         private int _playlistIndex = -1;
@@ -37,7 +37,7 @@ namespace ZendeRio.Application.ViewModels
         [ObservableProperty]
         private string _activeProfileFullName = "PERFIL PADRÃO";
 
-        // Fase C.1 — sessão multi-página
+        // Sessão multi-página
         public ObservableCollection<DocumentPage> SessionPages { get; } = new ObservableCollection<DocumentPage>();
         
         [ObservableProperty]
@@ -210,7 +210,7 @@ namespace ZendeRio.Application.ViewModels
             await ShowPageAsync(CurrentPageIndex, wasReading ? offset : -1);
         }
         
-        // Fase C.3 — visibilidade derivada do texto reconhecido
+        // Visibilidade derivada do texto reconhecido
         public bool HasText => !string.IsNullOrEmpty(RecognizedText);
         public bool NoTextVisible => !HasText;
         
@@ -220,7 +220,7 @@ namespace ZendeRio.Application.ViewModels
         public ObservableCollection<string> AvailablePrinters { get; } = new ObservableCollection<string>();
         private bool _pendingPrintIsInk = true;
         
-        // Fase C.6 — linha guia horizontal customizável
+        // Linha guia horizontal customizável
         [ObservableProperty]
         private double _guideLineThickness = 3.0;
 
@@ -230,7 +230,7 @@ namespace ZendeRio.Application.ViewModels
         [ObservableProperty]
         private string _guideLineColor = "#FFFF00";
 
-        // Fase C.7 — modo Foco (cortinas escuras simétricas a partir do centro)
+        // Modo Foco (cortinas escuras simétricas a partir do centro)
         [ObservableProperty]
         private double _focusCurtainMaskStart = 0.375;
 
@@ -240,7 +240,7 @@ namespace ZendeRio.Application.ViewModels
         [ObservableProperty]
         private double _focusCurtainOpacity = 0.85;
 
-        // Fase C.9 — zoom de imagem
+        // Zoom de imagem
         [ObservableProperty]
         private double _imageZoom = 1.0;
 
@@ -275,11 +275,11 @@ namespace ZendeRio.Application.ViewModels
             }
         }
 
-        // Fase C.12 — marcadores de página do utilizador
+        // Marcadores de página do utilizador
         [ObservableProperty]
         private string _bookmarkOffsetsCsv = string.Empty;
 
-        // Fase C.13 — conjunto de word segments para a camada de reading host
+        // Conjunto de word segments para a camada de reading host
         public ObservableCollection<WordSegment> WordSegments { get; } = new ObservableCollection<WordSegment>();
 
         [RelayCommand]
@@ -291,7 +291,7 @@ namespace ZendeRio.Application.ViewModels
             var page = SessionPages[CurrentPageIndex];
             if (page == null || string.IsNullOrEmpty(page.PageText)) return;
 
-            // Fase C.16 — usa a última palavra falada (_lastSpokenWordStart/Length).
+            // Usa a última palavra falada (_lastSpokenWordStart/Length).
             int globalStart = _lastSpokenWordStart;
             int length = _lastSpokenWordLength;
             if (length <= 0) return;
@@ -300,7 +300,7 @@ namespace ZendeRio.Application.ViewModels
             _bookmarkService.Toggle(page.Id, globalStart, length);
         }
 
-        // Fase C.12 — recomputa o CSV global (offset absoluto em SessionPages) e
+        // Recomputa o CSV global (offset absoluto em SessionPages) e
         // alinha HasBookmark nos word segments da página atual.
         private void RefreshBookmarkVisuals()
         {
@@ -426,7 +426,7 @@ namespace ZendeRio.Application.ViewModels
                 PrepareImageWordBoxes(CurrentPageIndex);
             };
 
-            // Fase C.5 — estado do scanner em tempo real.
+            // Estado do scanner em tempo real.
             IsScannerConnected = _scannerService.IsAvailable;
             _scannerService.AvailabilityChanged += (_, available) =>
             {
@@ -557,7 +557,7 @@ namespace ZendeRio.Application.ViewModels
                 return;
             }
 
-            // Fase C.14 — Confirmação antes de iniciar nova digitalização quando houver
+            // Confirmação antes de iniciar nova digitalização quando houver
             // documento carregado: evita perda acidental do trabalho atual.
             if (SessionPages.Any())
             {
@@ -615,7 +615,7 @@ namespace ZendeRio.Application.ViewModels
             await PerformActualScan();
         }
 
-        // Fase C.14 — Confirmação antes de iniciar nova importação quando houver documento carregado.
+        // Confirmação antes de iniciar nova importação quando houver documento carregado.
         [RelayCommand]
         private async Task OpenImportEntry()
         {
@@ -729,7 +729,7 @@ namespace ZendeRio.Application.ViewModels
                         IsImageViewActive = false;
                     }
                     
-                    // Fase C.17 — o título da leitura só é definido se ainda não existir.
+                    // O título da leitura só é definido se ainda não existir.
                     if (string.IsNullOrEmpty(DocumentTitle))
                     {
                         DocumentTitle = "Sem título";
@@ -827,7 +827,7 @@ namespace ZendeRio.Application.ViewModels
                         break;
                 }
 
-                // Fase C.17 — o título da leitura só é definido se ainda não existir.
+                // O título da leitura só é definido se ainda não existir.
                 if (string.IsNullOrEmpty(DocumentTitle))
                     DocumentTitle = Path.GetFileNameWithoutExtension(path);
                 StatusMessage = "";

@@ -912,7 +912,7 @@ namespace ZendeRio.Application.ViewModels
                 _imageWordBoxes.Add((pageIndex, b.S, new WordBox(b.X, b.Y, b.W, b.H)));
         }
 
-        // Fase C.13 — uma WordSegment por palavra da página, com as cores do perfil.
+        // Uma WordSegment por palavra da página, com as cores do perfil.
         private void PrepareWordSegments(string pageText, int pageIndex)
         {
             WordSegments.Clear();

@@ -61,7 +61,7 @@ namespace ZendeRio.Infrastructure.Persistence
                     );";
                 cmdSettings.ExecuteNonQuery();
 
-                // Cria a tabela Documents se não existir (Sprint 5.3 - Expandida para Edição e Histórico)
+                // Cria a tabela Documents se não existir
                 var cmdDocs = _connection!.CreateCommand();
                 cmdDocs.CommandText = @"
                     CREATE TABLE IF NOT EXISTS Documents (
@@ -75,7 +75,7 @@ namespace ZendeRio.Infrastructure.Persistence
                     );";
                 cmdDocs.ExecuteNonQuery();
 
-                // Cria a tabela DocumentPages para suporte a PDFs multi-página (Sprint 5.3)
+                // Cria a tabela DocumentPages para suporte a PDFs multi-página
                 var cmdPages = _connection!.CreateCommand();
                 cmdPages.CommandText = @"
                     CREATE TABLE IF NOT EXISTS DocumentPages (
@@ -151,7 +151,7 @@ namespace ZendeRio.Infrastructure.Persistence
                     );";
                 cmdProfiles.ExecuteNonQuery();
 
-                // Migração: adicionar colunas novas (Sprint A+B — Fontes/Tamanhos + Menor Contraste)
+                // Migração: adicionar colunas novas (Fontes/Tamanhos + Menor Contraste)
                 // SQLite não tem "ADD COLUMN IF NOT EXISTS", então fazemos checagem.
                 AddColumnIfMissing("Profiles", "UiFontSizeScale",         "REAL DEFAULT 1.0");
                 AddColumnIfMissing("Profiles", "ReadingFontSize",         "REAL DEFAULT 24.0");
@@ -183,7 +183,7 @@ namespace ZendeRio.Infrastructure.Persistence
                 AddColumnIfMissing("Profiles", "GuideLineCustomColor",         "TEXT");
                 AddColumnIfMissing("Profiles", "InkPrinterName",               "TEXT");
                 AddColumnIfMissing("Profiles", "IsAudioEnabled",               "INTEGER DEFAULT 1");
-                // Sprint UX-1 Fase 6 — ciclos contraste e filtros de imagem por perfil
+                // Ciclos contraste e filtros de imagem por perfil
                 AddColumnIfMissing("Profiles", "ContrastCycleJson",            "TEXT");
                 AddColumnIfMissing("Profiles", "ContrastProfileIndex",         "INTEGER DEFAULT 0");
                 AddColumnIfMissing("Profiles", "ImageModeFilterIndex",         "INTEGER DEFAULT -1");
@@ -416,7 +416,7 @@ namespace ZendeRio.Infrastructure.Persistence
                 cmd.Parameters.Add(new SqliteParameter("@InkPrinterName", profile.InkPrinterName ?? (object)System.DBNull.Value));
                 cmd.Parameters.Add(new SqliteParameter("@IsAudioEnabled", profile.IsAudioEnabled ? 1 : 0));
 
-                // Sprint UX-1 Fase 6 — serializa ciclo de contraste como JSON dentro de celula SQL.
+                // Serializa ciclo de contraste como JSON dentro de celula SQL.
                 // Se ContrastCycle for null grava uma lista vazia; se a serializacao falhar grava NULL
                 // e o reader mantém os defaults do Profile.
                 string? contrastCycleJson;
@@ -594,7 +594,7 @@ namespace ZendeRio.Infrastructure.Persistence
                     }
                     catch { }
 
-                    // Sprint UX-1 Fase 6 — desserializa ciclo de contraste. Se o JSON
+                    // Desserializa ciclo de contraste. Se o JSON
                     // estiver corrompido ou ausente, mantém defaults do Profile().
                     try
                     {
