@@ -280,10 +280,10 @@ namespace ZendeRio.Infrastructure.Braille
                 try
                 {
                     // Reset de display + pedido de informação.
-                    SendPacket(0);
-                    SendPacket(15, 2);
+                    SendPacket(FocusPacketParser.PKT_QUERY);
+                    SendPacket(FocusPacketParser.PKT_CONFIG, FocusPacketParser.CFG_EXTKEY);
                     byte[] clear = new byte[_cellCount];
-                    SendPacket(129, (byte)_cellCount, 0, 0, clear);
+                    SendPacket(FocusPacketParser.PKT_WRITE, (byte)_cellCount, 0, 0, clear);
                 }
                 catch (Exception ex)
                 {
@@ -357,7 +357,7 @@ namespace ZendeRio.Infrastructure.Braille
                                         try
                                         {
                                             byte[] clear = new byte[_cellCount];
-                                            SendPacket(129, (byte)_cellCount, 0, 0, clear);
+                                            SendPacket(FocusPacketParser.PKT_WRITE, (byte)_cellCount, 0, 0, clear);
                                         }
                                         catch (Exception ex)
                                         {
@@ -407,7 +407,7 @@ namespace ZendeRio.Infrastructure.Braille
                 try
                 {
                     byte[] cells = SimpleBrailleTranslator.FitToCells(_translator.Translate(text ?? string.Empty), _cellCount);
-                    SendPacket(129, (byte)_cellCount, 0, 0, cells);
+                    SendPacket(FocusPacketParser.PKT_WRITE, (byte)_cellCount, 0, 0, cells);
                 }
                 catch (Exception ex)
                 {
@@ -423,7 +423,7 @@ namespace ZendeRio.Infrastructure.Braille
                 try
                 {
                     byte[] empty = new byte[_cellCount];
-                    SendPacket(129, (byte)_cellCount, 0, 0, empty);
+                    SendPacket(FocusPacketParser.PKT_WRITE, (byte)_cellCount, 0, 0, empty);
                 }
                 catch { }
             });
