@@ -589,11 +589,7 @@ namespace ZendeRio
             NavigationService = navService;
             services.AddSingleton<INavigationService>(navService);
 
-            services.AddSingleton<Window>(sp => 
-            {
-                var window = new MainWindow();
-                return window;
-            });
+            services.AddSingleton<Window>(sp => new MainWindow());
 
             services.AddSingleton<IPersistenceService, SqlitePersistenceService>();
             services.AddSingleton<WindowsTtsService>();
@@ -620,11 +616,7 @@ namespace ZendeRio
             services.AddSingleton<IScannerEventService, PipeScannerEventService>();
             services.AddSingleton<ILicensingService, LicensingService>();
             services.AddSingleton<IDispatcherService, WindowsDispatcherService>();
-            services.AddSingleton<IDialogService>(sp => 
-            {
-                var dialog = new WindowsDialogService(sp);
-                return dialog;
-            });
+            services.AddSingleton<IDialogService>(sp => new WindowsDialogService(sp));
 
             // In-memory bookmark store. Lifetime = app session; restart clears.
             services.AddSingleton<IBookmarkService, InMemoryBookmarkService>();

@@ -53,7 +53,7 @@ namespace ZendeRio.Application.ViewModels
             if (IsImageViewActive)
             {
                 // Modo imagem: zoom em passo constante de 25%, teto 5.0.
-                double newZoom = Math.Min(5.0, ImageZoom + ImageZoomStep);
+                double newZoom = Math.Min(ImageZoomMax, ImageZoom + ImageZoomStep);
                 if (newZoom != ImageZoom)
                 {
                     ImageZoom = newZoom;
@@ -86,7 +86,7 @@ namespace ZendeRio.Application.ViewModels
             if (IsImageViewActive)
             {
                 // Modo imagem: recuo passo constante 25% (linear), piso 1.0.
-                double newZoom = Math.Max(1.0, ImageZoom - ImageZoomStep);
+                double newZoom = Math.Max(ImageZoomMin, ImageZoom - ImageZoomStep);
                 if (newZoom != ImageZoom)
                 {
                     ImageZoom = newZoom;
@@ -115,7 +115,7 @@ namespace ZendeRio.Application.ViewModels
         private static double NextReadingFontSize(double current, bool increase)
         {
             // Reaproveita os passos discretos de escala do perfil.
-            var steps = UserSettings.ReadingFontScale.Select(m => m * 14).ToArray();
+            var steps = UserSettings.ReadingFontScale.Select(m => m * UserSettings.BaseReadingFontSize).ToArray();
             if (increase)
             {
                 foreach (var step in steps)
@@ -242,7 +242,7 @@ namespace ZendeRio.Application.ViewModels
 
         // Zoom de imagem
         [ObservableProperty]
-        private double _imageZoom = 1.0;
+        private double _imageZoom = ImageZoomMin;
 
         public void ResetImageZoom() => ImageZoom = ImageZoomMin;
 

@@ -638,7 +638,7 @@ namespace ZendeRio.Application.ViewModels
             get
             {
                 var ls = Settings?.LineSpacing ?? 1.0;
-                return ReadingFontSize * ls * 1.2;
+                return ReadingFontSize * ls * UserSettings.BaseReadingLineHeightFactor;
             }
         }
 
@@ -1305,7 +1305,7 @@ namespace ZendeRio.Application.ViewModels
         {
             get
             {
-                var current = ReadingFontSize / 14.0;
+                var current = ReadingFontSize / UserSettings.BaseReadingFontSize;
                 return FormatMultiplierLabel(UserSettings.ReadingFontScale
                     .OrderBy(m => Math.Abs(m - current))
                     .First());
@@ -1322,7 +1322,7 @@ namespace ZendeRio.Application.ViewModels
                     }
                 }
                 if (idx < 0) return;
-                var target = UserSettings.ReadingFontScale[idx] * 14.0;
+                var target = UserSettings.ReadingFontScale[idx] * UserSettings.BaseReadingFontSize;
                 if (Math.Abs(ReadingFontSize - target) < 0.01) return;
                 ReadingFontSize = target;
             }

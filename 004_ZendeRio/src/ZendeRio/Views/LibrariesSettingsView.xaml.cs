@@ -63,7 +63,7 @@ namespace ZendeRio.Views
             {
                 await Task.Delay(200); // deixa o Visibility mudar e a Grid aparecer
 
-                ((Control)CancelForgetButton).Focus(Microsoft.UI.Xaml.FocusState.Programmatic);
+                CancelForgetButton.Focus(Microsoft.UI.Xaml.FocusState.Programmatic);
 
                 // Leitura única do texto persistente do modal na abertura.
                 string announce = string.Format(_resourceLoader.GetString("LibSettings_TTS_ForgetConfirm"), ViewModel.ForgetConfirmMessage);

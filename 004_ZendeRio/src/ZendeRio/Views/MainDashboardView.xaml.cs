@@ -196,7 +196,7 @@ public sealed partial class MainDashboardView : Page
             {
                 ImageModeCenter.SizeChanged += (s, e) =>
                 {
-                    if (ViewModel != null && ViewModel.ImageZoom > 1)
+                    if (ViewModel != null && ViewModel.ImageZoom > MainDashboardViewModel.ImageZoomMin)
                     {
                         _imageModePanX = 0;
                         _imageModePanY = 0;
@@ -219,9 +219,9 @@ public sealed partial class MainDashboardView : Page
     {
         double start = Math.Clamp(maskStart, 0, 0.9);
         double end = Math.Clamp(maskEnd, 0, 0.9);
-        if (start + end > 0.95)
+        if (start + end > UserSettings.CurtainMaxMaskSum)
         {
-            end = Math.Max(0, 0.95 - start);
+            end = Math.Max(0, UserSettings.CurtainMaxMaskSum - start);
         }
         return (start * size, (1 - end) * size);
     }
@@ -230,17 +230,16 @@ public sealed partial class MainDashboardView : Page
     {
         double start = ViewModel.FocusCurtainMaskStart;
         double end = ViewModel.FocusCurtainMaskEnd;
-        double maxTotal = 0.95;
-        if (start + end <= maxTotal)
+        if (start + end <= UserSettings.CurtainMaxMaskSum)
         {
             return;
         }
         if (keepStart)
         {
-            ViewModel.FocusCurtainMaskEnd = Math.Max(0, maxTotal - start);
+            ViewModel.FocusCurtainMaskEnd = Math.Max(0, UserSettings.CurtainMaxMaskSum - start);
             return;
         }
-        ViewModel.FocusCurtainMaskStart = Math.Max(0, maxTotal - end);
+        ViewModel.FocusCurtainMaskStart = Math.Max(0, UserSettings.CurtainMaxMaskSum - end);
     }
 
     private void PersistCurtainMasks()
@@ -268,17 +267,17 @@ public sealed partial class MainDashboardView : Page
         double direction = isIncrease ? 1 : -1;
         if (ctrl && shift)
         {
-            ViewModel.FocusCurtainMaskStart = Math.Clamp(ViewModel.FocusCurtainMaskStart + direction * 0.05, 0, 0.9);
+            ViewModel.FocusCurtainMaskStart = Math.Clamp(ViewModel.FocusCurtainMaskStart + direction * UserSettings.CurtainMaskStep, 0, 0.9);
             ApplyCurtainMaskConstraint(true);
         }
         else if (alt)
         {
-            ViewModel.FocusCurtainMaskEnd = Math.Clamp(ViewModel.FocusCurtainMaskEnd + direction * 0.05, 0, 0.9);
+            ViewModel.FocusCurtainMaskEnd = Math.Clamp(ViewModel.FocusCurtainMaskEnd + direction * UserSettings.CurtainMaskStep, 0, 0.9);
             ApplyCurtainMaskConstraint(false);
         }
         else if (ctrl)
         {
-            double delta = isIncrease ? -0.05 : 0.05;
+            double delta = isIncrease ? -UserSettings.CurtainMaskStep : UserSettings.CurtainMaskStep;
             ViewModel.FocusCurtainMaskStart = Math.Clamp(ViewModel.FocusCurtainMaskStart + delta, 0, 0.9);
             ViewModel.FocusCurtainMaskEnd = Math.Clamp(ViewModel.FocusCurtainMaskEnd - delta, 0, 0.9);
             ApplyCurtainMaskConstraint(isIncrease);
@@ -1009,7 +1008,7 @@ public sealed partial class MainDashboardView : Page
 
         if (e.PropertyName == "ImageZoom")
         {
-            if (ViewModel != null && ViewModel.ImageZoom <= 1)
+            if (ViewModel != null && ViewModel.ImageZoom <= MainDashboardViewModel.ImageZoomMin)
             {
                 StopAutoPan();
                 _imageModePanX = 0;
@@ -1321,7 +1320,7 @@ public sealed partial class MainDashboardView : Page
         }
 
         // Pan da imagem com as setas quando há zoom.
-        if (ViewModel.IsImageViewActive && ViewModel.ImageZoom > 1 && !IsKeyDown(VirtualKey.Control))
+        if (ViewModel.IsImageViewActive && ViewModel.ImageZoom > MainDashboardViewModel.ImageZoomMin && !IsKeyDown(VirtualKey.Control))
         {
             bool panned = false;
             if (e.Key == VirtualKey.Left)
@@ -1532,7 +1531,7 @@ public sealed partial class MainDashboardView : Page
         }
 
         double fitScale = Math.Min(canvasWidth / imgWidth, canvasHeight / imgHeight);
-        double zoom = Math.Clamp(ViewModel.ImageZoom, 1, 5);
+        double zoom = Math.Clamp(ViewModel.ImageZoom, MainDashboardViewModel.ImageZoomMin, MainDashboardViewModel.ImageZoomMax);
         double scale = fitScale * zoom;
         double drawWidth = imgWidth * scale;
         double drawHeight = imgHeight * scale;
@@ -1671,7 +1670,7 @@ public sealed partial class MainDashboardView : Page
 
     private void ImageModeCanvas_PointerPressed(object sender, PointerRoutedEventArgs e)
     {
-        if (ViewModel == null || ViewModel.ImageZoom <= 1)
+        if (ViewModel == null || ViewModel.ImageZoom <= MainDashboardViewModel.ImageZoomMin)
         {
             return;
         }
@@ -1738,7 +1737,7 @@ public sealed partial class MainDashboardView : Page
         }
 
         double fitScale = Math.Min(canvasWidth / imgWidth, canvasHeight / imgHeight);
-        double zoom = Math.Clamp(ViewModel.ImageZoom, 1, 5);
+        double zoom = Math.Clamp(ViewModel.ImageZoom, MainDashboardViewModel.ImageZoomMin, MainDashboardViewModel.ImageZoomMax);
         double scale = fitScale * zoom;
         double drawWidth = imgWidth * scale;
         double drawHeight = imgHeight * scale;

@@ -149,7 +149,6 @@ Loaded += (s, e) =>
         var available = SettingsHeaderGrid.ActualWidth - SettingsHeaderTitlePanel.ActualWidth;
         var otherElementsWidth = Math.Max(0, SettingsHeaderProfileGroup.ActualWidth - ProfileNameText.ActualWidth);
         var maxWidth = available - ProfileNameGap - otherElementsWidth;
-        const int minChars = 2;
 
         var fontFamily = ProfileNameText.FontFamily;
         var fontWeight = ProfileNameText.FontWeight;
@@ -157,7 +156,7 @@ Loaded += (s, e) =>
 
         if (maxWidth <= 0)
         {
-            ProfileNameText.Text = upper.Substring(0, Math.Min(minChars, upper.Length));
+            ProfileNameText.Text = upper.Substring(0, Math.Min(ProfileNameMinChars, upper.Length));
             return;
         }
 
@@ -168,7 +167,7 @@ Loaded += (s, e) =>
         }
 
         int fitLen = upper.Length;
-        while (fitLen > minChars && MeasureTextWidth(upper.Substring(0, fitLen), fontSize, fontFamily, fontWeight) > maxWidth)
+        while (fitLen > ProfileNameMinChars && MeasureTextWidth(upper.Substring(0, fitLen), fontSize, fontFamily, fontWeight) > maxWidth)
         {
             fitLen--;
         }

@@ -412,7 +412,7 @@ namespace ZendeRio.Infrastructure.Persistence
                 cmd.Parameters.Add(new SqliteParameter("@GuideLineMode", profile.GuideLineMode));
                 cmd.Parameters.Add(new SqliteParameter("@GuideLineThickness", profile.GuideLineThickness));
                 cmd.Parameters.Add(new SqliteParameter("@GuideLineVerticalPosition", profile.GuideLineVerticalPosition));
-                cmd.Parameters.Add(new SqliteParameter("@GuideLineCustomColor", !string.IsNullOrEmpty(profile.GuideLineColor) ? profile.GuideLineColor : (object)System.DBNull.Value));
+                cmd.Parameters.Add(new SqliteParameter("@GuideLineCustomColor", !string.IsNullOrEmpty(profile.GuideLineColor) ? profile.GuideLineColor : System.DBNull.Value));
                 cmd.Parameters.Add(new SqliteParameter("@InkPrinterName", profile.InkPrinterName ?? (object)System.DBNull.Value));
                 cmd.Parameters.Add(new SqliteParameter("@IsAudioEnabled", profile.IsAudioEnabled ? 1 : 0));
 
@@ -432,8 +432,8 @@ namespace ZendeRio.Infrastructure.Persistence
                 cmd.Parameters.Add(new SqliteParameter("@ContrastCycleJson", contrastCycleJson ?? (object)System.DBNull.Value));
                 cmd.Parameters.Add(new SqliteParameter("@ContrastProfileIndex", profile.ContrastProfileIndex));
                 cmd.Parameters.Add(new SqliteParameter("@WordSpacing", profile.WordSpacing));
-                cmd.Parameters.Add(new SqliteParameter("@DefaultSavePath", !string.IsNullOrEmpty(profile.DefaultSavePath) ? profile.DefaultSavePath : (object)System.DBNull.Value));
-                cmd.Parameters.Add(new SqliteParameter("@AppTheme", !string.IsNullOrEmpty(profile.AppTheme) ? profile.AppTheme : (object)System.DBNull.Value));
+                cmd.Parameters.Add(new SqliteParameter("@DefaultSavePath", !string.IsNullOrEmpty(profile.DefaultSavePath) ? profile.DefaultSavePath : System.DBNull.Value));
+                cmd.Parameters.Add(new SqliteParameter("@AppTheme", !string.IsNullOrEmpty(profile.AppTheme) ? profile.AppTheme : System.DBNull.Value));
                 cmd.Parameters.Add(new SqliteParameter("@ImageModeFilterIndex", profile.ImageModeFilterIndex));
                 cmd.Parameters.Add(new SqliteParameter("@ImageContrastProfileIndex", profile.ImageContrastProfileIndex));
                 cmd.Parameters.Add(new SqliteParameter("@BrailleLanguage", (int)profile.BrailleLanguage));

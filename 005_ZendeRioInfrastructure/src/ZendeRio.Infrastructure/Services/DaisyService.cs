@@ -529,8 +529,7 @@ public class DaisyService : IDaisyService
         reader.MoveToContent();
         var root = (XElement)XNode.ReadFrom(reader);
 
-        var doc = new XDocument(root);
-        return doc;
+        return new XDocument(root);
     }
 
     private static bool IsInsideRoot(string root, string path)

@@ -66,7 +66,7 @@ namespace ZendeRio.Infrastructure.Services
             {
                 LastFailureReason = ScanFailureReason.DeviceNotFound;
                 _logger?.LogWarning("[WIA] Digitalização pedida sem scanner ligado.");
-                return (string?)null;
+                return null;
             }
 
             try
