@@ -317,37 +317,12 @@ namespace ZendeRio.Infrastructure.Services
             PdfSharp.Drawing.XBrush brush, double x, double y, double width, double maxY)
         {
             double lineHeight = font.GetHeight() * 1.2;
-            var paragraphs = (text ?? string.Empty).Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
-
-            foreach (var paragraph in paragraphs)
+            foreach (var line in WrapLines(gfx, text, font, width))
             {
                 if (y + lineHeight > maxY) break;
-                if (string.IsNullOrEmpty(paragraph))
-                {
-                    y += lineHeight;
-                    continue;
-                }
-
-                var words = paragraph.Split(' ');
-                var current = new System.Text.StringBuilder();
-                foreach (var word in words)
-                {
-                    var candidate = current.Length == 0 ? word : current + " " + word;
-                    if (gfx.MeasureString(candidate, font).Width > width && current.Length > 0)
-                    {
-                        gfx.DrawString(current.ToString(), font, brush, x, y, PdfSharp.Drawing.XStringFormats.TopLeft);
-                        y += lineHeight;
-                        if (y + lineHeight > maxY) return y;
-                        current.Clear();
-                    }
-                    if (current.Length > 0) current.Append(' ');
-                    current.Append(word);
-                }
-                if (current.Length > 0)
-                {
-                    gfx.DrawString(current.ToString(), font, brush, x, y, PdfSharp.Drawing.XStringFormats.TopLeft);
-                    y += lineHeight;
-                }
+                if (line.Length > 0)
+                    gfx.DrawString(line, font, brush, x, y, PdfSharp.Drawing.XStringFormats.TopLeft);
+                y += lineHeight;
             }
             return y;
         }
